@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class EnemyKilledText : MonoBehaviour {
+	void Start () {
+		
+	}
+	
+	void Update () {
+		
+	}
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+using UnityEngine.Purchasing;
+
+
+public class IAPManager : IStoreListener {
+
+	IStoreController controller;
+
+	IExtensionProvider extensions;
+
+	public IAPManager(){
+		var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+		builder.AddProduct("100_gold_coins", ProductType.Consumable, new IDs()
+		                   {
+			{"100_gold_coins_google", "GooglePlay"},
+			{"100_gold_coins_mac", "MacAppStore"}
+		}
+		);
+		UnityPurchasing.Initialize(this, builder);
+	}
+
+	#region implemented members of IStoreListener
+	public void OnInitialized (IStoreController controller, IExtensionProvider extensions)
+	{
+		this.controller = controller;
+		this.extensions = extensions;
+	}
+
+	public void OnInitializeFailed (InitializationFailureReason error)
+	{
+	}
+
+	public PurchaseProcessingResult ProcessPurchase (PurchaseEventArgs e)
+	{
+		return PurchaseProcessingResult.Complete;
+	}
+
+	public void OnPurchaseFailed (Product i, PurchaseFailureReason p)
+	{
+	}
+	#endregion
+
+
+}

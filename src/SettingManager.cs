@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class SettingManager : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}
