@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using CodeStage.AntiCheat.Storage;
 
 public class BackgroundPicker : MonoBehaviour {
 

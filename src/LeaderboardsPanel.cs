@@ -2,7 +2,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
-using UTNUtilities;
 
 public class LeaderboardsPanel : MonoBehaviour
 {

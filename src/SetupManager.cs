@@ -81,6 +81,11 @@ public class SetupManager : MonoBehaviour
         public int categoryIndex;
 
         public ObscuredInt purchaseState;
+
+        public static class PurchaseState
+        {
+            public const int None = 0;
+        }
         public ObscuredInt level;
         public int maxLevel;
 

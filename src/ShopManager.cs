@@ -6,9 +6,7 @@ using UnityEngine.UI;
 using UnityEngine.Analytics;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine.Advertisements;
-using Soomla.Store;
 using Newtonsoft.Json;
-using InLobby;
 
 public class ShopManager : MonoBehaviour, IStoreListener
 {

@@ -1,8 +1,6 @@
-using Kongregate;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine.SocialPlatforms;
-using UnityEngine.SocialPlatforms.GameCenter;
 using GooglePlayGames;
 using UnityEngine.UI;
 
