@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// The start: builds each scene's objects in code, as the engine would load them from the scene
 /// files, then runs the frame loop with the typed commands (see README).
 /// </summary>
-public static class GameStart
+public static partial class GameStart
 {
     public static void Main()
     {
@@ -28,6 +28,10 @@ public static class GameStart
             case 0: Add<OpeningSceneManager>("OpeningSceneManager"); break;
             case 1: MainMenu(); break;
             case 2: Items(); break;
+            case 3: Survival(); break;
+            case 4: Duel(); break;
+            case 5: Packs(); break;
+            case 6: Leaderboards(); break;
         }
     }
 
@@ -78,6 +82,43 @@ public static class GameStart
             p.description = Label("Description", p.transform);
         }
         return p;
+    }
+
+    // A dressed figure: its skeleton, renderer, cloak (ten nodes drawn by a line), weapon effects and
+    // trails. The player's one is named "Character", which makes it dress itself when it starts.
+    static Dresser MakeDresser(string name, Transform parent, bool showcase)
+    {
+        Dresser dresser = Add<Dresser>(name, parent);
+        dresser.isShowcase = showcase;
+        dresser.anim = dresser.gameObject.AddComponent<Spine.Unity.SkeletonAnimation>();
+        dresser.renderer = dresser.gameObject.AddComponent<MeshRenderer>();
+        dresser.defaultTexture = new Texture();
+
+        dresser.cloak = Add<Cloak>("Cloak", dresser.transform);
+        dresser.cloak.lineRenderer = dresser.cloak.gameObject.AddComponent<LineRenderer>();
+        Transform previous = null;
+        dresser.cloak.nodes = Many(10, i =>
+        {
+            CloakPart part = Add<CloakPart>("CloakNode" + i, dresser.cloak.transform);
+            part.parent = previous;
+            previous = part.transform;
+            return part;
+        });
+        dresser.cloak.nodes[0].gameObject.AddComponent<SpriteRenderer>();
+
+        WeaponEffectAssigner effects = Add<WeaponEffectAssigner>("WeaponEffects", dresser.transform);
+        effects.shinyEffect = effects.gameObject.AddComponent<_2dxFX_Shiny_Reflect>();
+        effects.shinyEffect2 = effects.gameObject.AddComponent<_2dxFX_GoldFX>();
+        effects.lightningEffect = effects.gameObject.AddComponent<_2dxFX_Lightning>();
+        effects.materials = Many(4, i => new Material());
+        effects.renderer = dresser.renderer;
+        dresser.weaponEffectAssigner = effects;
+
+        dresser.weaponTrail = Add<XftWeapon.XWeaponTrail>("WeaponTrail", dresser.transform, false).gameObject;
+        dresser.weaponTrailTip = Obj("Tip", dresser.weaponTrail.transform);
+        dresser.weaponTrail2 = Add<XftWeapon.XWeaponTrail>("WeaponTrail2", dresser.transform, false).gameObject;
+        dresser.weaponTrailTip2 = Obj("Tip", dresser.weaponTrail2.transform);
+        return dresser;
     }
 
     static GameObject Loading(Transform parent)
@@ -155,6 +196,7 @@ public static class GameStart
         menu.multiRanking = Label("MultiRanking", menu.transform);
         menu.storePop = ShopManager.instance != null ? ShopManager.instance.popup : Engine.Find<ShopManager>()[0].popup;
         menu.loadingObject = Loading(menu.transform);
+        Settings(canvas.transform);
         Label("Souls", canvas.transform).gameObject.AddComponent<SoulsText>();
         Label("Jades", canvas.transform).gameObject.AddComponent<JadesText>();
         Label("BestScore", canvas.transform).gameObject.AddComponent<BestScoreText>();
@@ -163,26 +205,5 @@ public static class GameStart
         badge.bannerImage = Add<Image>("BannerImage", badge.transform);
         badge.multiplierText = Label("Mastery", badge.transform, "0");
         badge.ratingText = Label("Rating", badge.transform);
-    }
-
-    static void Items()
-    {
-        GameObject canvas = Obj("Items");
-        SceneTools(canvas.transform);
-        ItemsPanel panel = Add<ItemsPanel>("ItemsPanel", canvas.transform);
-        panel.itemsText = Label("ItemsList", panel.transform);
-        panel.categoryButtons = Many(6, i =>
-        {
-            CategoryButton button = Add<CategoryButton>("CategoryButton" + i, panel.transform);
-            button.itemsPanel = panel;
-            button.id = i;
-            button.icon = Add<Image>("Icon", button.transform);
-            button.bg = button.gameObject.AddComponent<Image>();
-            button.normalBg = new Sprite { name = "normalBg" };
-            button.activatedBg = new Sprite { name = "activatedBg" };
-            button.normalIcon = new Sprite { name = "normalIcon" };
-            button.activatedIcon = new Sprite { name = "activatedIcon" };
-            return button;
-        });
     }
 }

@@ -8,6 +8,7 @@ public class NpcManager : MonoBehaviour {
     const int npcSlotCount = 20;
     const int spawnDistance = 12;
     const float minInterval = 2f;
+    const int progressStoneWaves = 10;
     public static NpcManager instance;
 
     public GameObject anchor;
@@ -258,6 +259,7 @@ public class NpcManager : MonoBehaviour {
 
     public void UseProgressStone()
     {
+        SetDifficulty(numberOfWaves + progressStoneWaves);
     }
 
     public void SetDifficulty(int level)

@@ -26,6 +26,8 @@ namespace UnityEngine
         /// <summary>Names of the open popups, for the show command (set by the game's start).</summary>
         public static Func<IEnumerable<string>> openPopups;
         public static int sceneIndex { get; private set; } = -1;
+        /// <summary>Runs at the start of each frame, before any script (the rooms stand-in hands out its events here).</summary>
+        public static event Action update;
 
         internal class Invocation { public MonoBehaviour target; public string method; public float at; }
 
@@ -49,11 +51,11 @@ namespace UnityEngine
         }
 
         /// <summary>The components of that type, active ones first, each group in hierarchy order.</summary>
-        public static List<T> Find<T>() { return Find(typeof(T).Name).OfType<T>().ToList(); }
+        public static List<T> Find<T>() { return Find(c => c is T).OfType<T>().ToList(); }
 
-        static List<Component> Find(string typeName)
+        static List<Component> Find(Func<Component, bool> match)
         {
-            var all = Hierarchy().SelectMany(g => g.components.Where(c => c.GetType().Name == typeName)).ToList();
+            var all = Hierarchy().SelectMany(g => g.components.Where(match)).ToList();
             return all.Where(c => c.gameObject.activeInHierarchy).Concat(all.Where(c => !c.gameObject.activeInHierarchy)).ToList();
         }
 
@@ -207,6 +209,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance(FrameTime);
+            update?.Invoke();
             foreach (var b in Running().Where(b => !b.started)) { b.started = true; b.Call("Start", null); }
             foreach (var b in Running().Where(b => b.started && !b.destroyed && b.enabled && b.gameObject.activeInHierarchy)) b.Call("Update", null);
             foreach (var i in invokes.Where(i => i.at <= Time.time).ToList())
@@ -291,7 +294,7 @@ namespace UnityEngine
             string type = spec.Substring(0, dot), member = spec.Substring(dot + 1);
             int bracket = type.IndexOf('[');
             Component c;
-            if (bracket < 0) c = Find(type).FirstOrDefault();
+            if (bracket < 0) c = Find(x => x.GetType().Name == type).FirstOrDefault();
             else
             {
                 int n = int.Parse(type.Substring(bracket + 1, type.Length - bracket - 2));
@@ -308,7 +311,11 @@ namespace UnityEngine
                 .OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).First();
             var parameters = method.GetParameters();
             var args = parameters.Select(p => p.HasDefaultValue && arg == null ? p.DefaultValue : Convert.ChangeType(arg, p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-            try { method.Invoke(c, args); }
+            try
+            {
+                var result = method.Invoke(c, args);
+                if (method.ReturnType != typeof(void)) Console.WriteLine(spec + " = " + result);
+            }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         }
 

@@ -1,0 +1,153 @@
+// Stand-in for the rooms service that the rooms SDK stand-in (stubs/Client/Photon.cs) connects to: TCP,
+// one JSON object a line each way. Custom authentication answered from the backend's data, rooms with
+// players, player and room properties (values kept as the client encodes them), master client, RPCs
+// stamped with the relay's clock, scene objects cached for players who join later.
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+
+public class Relay
+{
+    class Client { public StreamWriter Out; public int Id; public string Name; public JsonObject Props = new(); public Room Room; }
+    class Room { public string Name; public int Max, Master; public readonly List<Client> Players = new(); public readonly JsonObject Props = new(); public readonly List<JsonObject> Objects = new(); }
+
+    readonly Backend backend;
+    readonly Dictionary<string, Room> rooms = new();
+    readonly Stopwatch clock = Stopwatch.StartNew();
+    TcpListener listener;
+    int ids;
+
+    public Relay(Backend backend) { this.backend = backend; }
+
+    public void Start(int port)
+    {
+        listener = new TcpListener(IPAddress.Any, port);
+        listener.Start();
+        new Thread(() =>
+        {
+            while (true)
+            {
+                TcpClient tcp;
+                try { tcp = listener.AcceptTcpClient(); } catch { return; }
+                new Thread(() => Serve(tcp)) { IsBackground = true }.Start();
+            }
+        }) { IsBackground = true }.Start();
+    }
+
+    public void Stop() => listener?.Stop();
+
+    void Serve(TcpClient tcp)
+    {
+        var c = new Client { Out = new StreamWriter(tcp.GetStream()) { AutoFlush = true }, Id = Interlocked.Increment(ref ids) };
+        var reader = new StreamReader(tcp.GetStream());
+        try
+        {
+            string line;
+            while ((line = reader.ReadLine()) != null)
+                lock (rooms) Handle(c, JsonNode.Parse(line).AsObject());
+        }
+        catch (IOException) { }
+        lock (rooms) Leave(c);
+        tcp.Close();
+    }
+
+    void Handle(Client c, JsonObject m)
+    {
+        Room r = c.Room;
+        switch ((string)m["op"])
+        {
+            case "auth":
+                string user = (string)m["user"];
+                if (string.IsNullOrEmpty(user))
+                {
+                    Send(c, new JsonObject { ["op"] = "authfailed", ["message"] = "no user" });
+                    break;
+                }
+                var q = new NameValueCollection { ["user"] = user, ["username"] = (string)m["username"] };
+                Send(c, new JsonObject { ["op"] = "auth", ["id"] = c.Id, ["data"] = JsonNode.Parse(backend.Handle("/authentication.php", q).body) });
+                break;
+            case "join":
+                Leave(c);
+                string name = (string)m["room"];
+                bool created = !rooms.TryGetValue(name, out r);
+                if (created) rooms[name] = r = new Room { Name = name, Max = (int)m["max"], Master = c.Id };
+                if (r.Max > 0 && r.Players.Count >= r.Max)
+                {
+                    Send(c, new JsonObject { ["op"] = "joinfailed", ["message"] = "room full" });
+                    break;
+                }
+                c.Name = (string)m["name"];
+                Merge(c.Props, m["props"]);
+                All(r, new JsonObject { ["op"] = "enter", ["player"] = Info(c) });
+                r.Players.Add(c);
+                c.Room = r;
+                Send(c, new JsonObject
+                {
+                    ["op"] = "joined", ["created"] = created, ["master"] = r.Master, ["props"] = r.Props.DeepClone(),
+                    ["players"] = new JsonArray(r.Players.Where(p => p != c).Select(Info).ToArray())
+                });
+                foreach (JsonObject o in r.Objects) Send(c, o);
+                Console.WriteLine($"relay: {c.Name} joined {name} ({r.Players.Count} in it)");
+                break;
+            case "pprops":
+                Merge(c.Props, m["props"]);
+                m["id"] = c.Id;
+                if (r != null) All(r, m, c);
+                break;
+            case "rprops":
+                if (r == null) break;
+                Merge(r.Props, m["props"]);
+                All(r, m);
+                break;
+            case "master":
+                if (r == null || r.Master != c.Id) break;
+                r.Master = (int)m["id"];
+                All(r, m);
+                break;
+            case "rpc":
+                if (r != null) All(r, m);
+                break;
+            case "inst":
+                if (r == null) break;
+                r.Objects.Add(m);
+                All(r, m, c);
+                break;
+        }
+    }
+
+    void Leave(Client c)
+    {
+        Room r = c.Room;
+        if (r == null) return;
+        r.Players.Remove(c);
+        c.Room = null;
+        if (r.Players.Count == 0)
+        {
+            rooms.Remove(r.Name);
+            return;
+        }
+        if (r.Master == c.Id) r.Master = r.Players[0].Id;
+        All(r, new JsonObject { ["op"] = "left", ["id"] = c.Id, ["master"] = r.Master });
+    }
+
+    static JsonObject Info(Client c) => new() { ["id"] = c.Id, ["name"] = c.Name, ["props"] = c.Props.DeepClone() };
+
+    static void Merge(JsonObject into, JsonNode props)
+    {
+        foreach (var p in props.AsObject()) into[p.Key] = p.Value?.DeepClone();
+    }
+
+    void All(Room r, JsonObject m, Client except = null)
+    {
+        foreach (Client p in r.Players.Where(p => p != except)) Send(p, m);
+    }
+
+    // Every message carries the relay's clock in seconds ("t"): the clients' shared time and RPC stamps.
+    void Send(Client c, JsonObject m)
+    {
+        m["t"] = clock.Elapsed.TotalSeconds;
+        try { c.Out.WriteLine(m.ToJsonString()); } catch (IOException) { }
+    }
+}
