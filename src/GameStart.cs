@@ -205,5 +205,6 @@ public static partial class GameStart
         badge.bannerImage = Add<Image>("BannerImage", badge.transform);
         badge.multiplierText = Label("Mastery", badge.transform, "0");
         badge.ratingText = Label("Rating", badge.transform);
+        DuelPopups(canvas.transform);
     }
 }
