@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -6,6 +7,7 @@ using System.Threading;
 using Lidgren.Network;
 using Moserware.Skills;
 using Moserware.Skills.TrueSkill;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
@@ -22,13 +24,25 @@ public class DuelTests
     }
 
     // A relay on a free port that the rooms stand-in of this process talks to.
-    static Relay StartRelay()
+    static (Relay, int) StartRelay()
     {
         int port = FreePort();
         var relay = new Relay(new Backend("127.0.0.1"));
         relay.Start(port);
         Environment.SetEnvironmentVariable("GAME_RELAY_PORT", port.ToString());
-        return relay;
+        return (relay, port);
+    }
+
+    // Signs the rooms stand-in of this process in as that user and joins (first, so as master) that room.
+    static void JoinRoom(string user, string room)
+    {
+        PhotonNetwork.AuthValues = new AuthenticationValues();
+        PhotonNetwork.AuthValues.AddAuthParameter("user", user);
+        PhotonNetwork.ConnectUsingSettings("1.0");
+        Until(() => PhotonNetwork.connected);
+        PhotonNetwork.player.SetCustomProperties(new Hashtable { { "isTeam1", true }, { "isReady", false } });
+        PhotonNetwork.JoinOrCreateRoom(room, new RoomOptions { maxPlayers = 2 }, TypedLobby.Default);
+        Until(() => PhotonNetwork.room != null);
     }
 
     // Runs frames in real time until done holds (5 s at most).
@@ -72,14 +86,9 @@ public class DuelTests
     [Fact]
     public void PropertyValuesKeepTheirTypesThroughTheRelay()
     {
-        Relay relay = StartRelay();
+        var (relay, _) = StartRelay();
         Engine.Reset();
-        PhotonNetwork.AuthValues = new AuthenticationValues();
-        PhotonNetwork.AuthValues.AddAuthParameter("user", "types");
-        PhotonNetwork.ConnectUsingSettings("1.0");
-        Until(() => PhotonNetwork.connected);
-        PhotonNetwork.JoinOrCreateRoom("types", new RoomOptions { maxPlayers = 2 }, TypedLobby.Default);
-        Until(() => PhotonNetwork.room != null);
+        JoinRoom("types", "types");
 
         var sent = new Hashtable { { "rating", 1315 }, { "multiplier", 0.5f }, { "mu", 29.395831692991514 }, { "isReady", true }, { "cape", "cape0" } };
         PhotonNetwork.room.SetCustomProperties(sent);
@@ -89,6 +98,67 @@ public class DuelTests
         relay.Stop();
 
         foreach (string key in sent.Keys) Assert.Equal(sent[key], received[key]);
+    }
+
+    [Fact]
+    public void BothPlayersReadyStartTheCountdownAtTheRelaysTime()
+    {
+        var (relay, port) = StartRelay();
+        Play.Start(Play.NewPrefs(), "wait 1");
+        JoinRoom("pa", "duel");
+
+        // The opponent: a second client speaking the relay's protocol (values typed by their first letter).
+        using var peer = new TcpClient("127.0.0.1", port);
+        var send = new StreamWriter(peer.GetStream()) { AutoFlush = true };
+        var read = new StreamReader(peer.GetStream());
+        send.WriteLine("{'op':'auth','user':'pb'}".Replace('\'', '"'));
+        send.WriteLine("{'op':'join','room':'duel','max':2,'name':'Bo','props':{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}}".Replace('\'', '"'));
+        Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
+        JObject rpc;
+        while ((string)(rpc = JObject.Parse(read.ReadLine()))["op"] != "rpc") { }
+        relay.Stop();
+        PhotonNetwork.Disconnect();
+
+        Assert.Equal("CountdownStart", (string)rpc["method"]);
+        Assert.Equal((double)rpc["t"], DuelManager.instance.countDownStartTime);
+        Assert.True(PhotonNetwork.time - DuelManager.instance.countDownStartTime < 1);
+        DuelHud hud = Play.Find<DuelHud>();
+        Assert.Equal(new[] { "Bo", "1100" }, new[] { hud.names[1].text, hud.ratings[1].text });
+        Assert.Equal(27.5f, MatchmakingManager.instance.players[1].mu);
+    }
+
+    [Fact]
+    public void EndScreenRatesTheScoresAndGrantsJade()
+    {
+        Play.Start(Play.NewPrefs(), "wait 1");
+        SceneLoader.instance.LoadScene(3);
+        Play.Then("wait 1");
+        DuelHud hud = Play.Find<DuelHud>();
+        DuelPlayer[] players = MatchmakingManager.instance.players;
+
+        // Ratings shown as 1000 + 40 (mean - 3 sd) of the new TrueSkill ratings (see the test below).
+        foreach (var (mine, theirs, jade, result, rating, arrow) in new[] { (12, 3, 5, "youWin", 1315, "arrowWin"), (3, 12, 0, "youLose", 963, "arrowLose"), (4, 4, 2, "draw", 1225, "arrowWin") })
+        {
+            players[0] = new DuelPlayer("Ana", 1000, 25, 25f / 3) { score = mine };
+            players[1] = new DuelPlayer("Bo", 1000, 25, 25f / 3) { score = theirs };
+            SetupManager.rating = 1000;
+            int jades = EconomyManager.GetInstance().jades;
+            hud.ShowScores();
+
+            Assert.Equal(jade, EconomyManager.GetInstance().jades - jades);
+            Assert.Equal(Translator.TranslateText(result), hud.endGameWinOrLose.text);
+            Assert.Equal(rating.ToString(), hud.endGameRating.text);
+            Assert.Equal(rating, PlayerPrefs.GetInt("rating"));
+            Assert.Equal(arrow, hud.rankArrowImage.sprite.name);
+            Assert.Equal(new[] { mine.ToString(), theirs.ToString() }, hud.endGameScore.Select(t => t.text));
+        }
+
+        players[0] = new DuelPlayer("Ana", 1100, 28, 6);
+        players[1] = new DuelPlayer("Bo", 900, 22, 7);
+        SetupManager.rating = 1100;
+        hud.ShowScores();
+        Assert.Equal(new[] { "1100", "900" }, hud.ratings.Select(t => t.text));
+        Assert.Equal(1100, PlayerPrefs.GetInt("rating"));
     }
 
     [Fact]

@@ -144,10 +144,11 @@ public class Relay
         foreach (Client p in r.Players.Where(p => p != except)) Send(p, m);
     }
 
-    // Every message carries the relay's clock in seconds ("t"): the clients' shared time and RPC stamps.
+    // Every message carries the relay's clock in seconds ("t") as of its first send: the clients' shared
+    // time and the one stamp of an RPC on every client.
     void Send(Client c, JsonObject m)
     {
-        m["t"] = clock.Elapsed.TotalSeconds;
+        if (!m.ContainsKey("t")) m["t"] = clock.Elapsed.TotalSeconds;
         try { c.Out.WriteLine(m.ToJsonString()); } catch (IOException) { }
     }
 }
