@@ -50,10 +50,9 @@ public static partial class GameStart
         hud.videoPanel = Obj("VideoPanel", end, false);
     }
 
-    // The main menu's duel popups: the name to fight under, then the search for an opponent (at GAME_SERVER).
+    // The main menu's duel popups: the name to fight under, then the search for an opponent.
     static void DuelPopups(Transform canvas)
     {
-        SetupManager.duelIp = Environment.GetEnvironmentVariable("GAME_SERVER") is string server && server != "" ? server : "127.0.0.1";
         MultiplayerInfoPopup search = Popup<MultiplayerInfoPopup>("MultiplayerInfoPopup", canvas);
         search.infoText = Label("Info", search.transform);
         search.loadingObject = Loading(canvas);

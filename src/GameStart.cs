@@ -17,6 +17,7 @@ public static partial class GameStart
 
     public static void Setup()
     {
+        SetupManager.duelIp = Environment.GetEnvironmentVariable("GAME_SERVER") is string server && server != "" ? server : "127.0.0.1";
         Engine.sceneBuilder = Build;
         Engine.openPopups = () => Engine.Find<PopUp>().Where(p => p.isOpen && p.gameObject.activeInHierarchy).Select(p => p.name);
     }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -100,6 +99,15 @@ public class DuelTests
         foreach (string key in sent.Keys) Assert.Equal(sent[key], received[key]);
     }
 
+    // The peer's next message of that type (5 s at most).
+    static NetIncomingMessage Next(NetClient peer, NetIncomingMessageType type)
+    {
+        NetIncomingMessage m;
+        while ((m = peer.WaitMessage(5000)) != null && m.MessageType != type) { }
+        Assert.NotNull(m);
+        return m;
+    }
+
     [Fact]
     public void BothPlayersReadyStartTheCountdownAtTheRelaysTime()
     {
@@ -108,14 +116,20 @@ public class DuelTests
         JoinRoom("pa", "duel");
 
         // The opponent: a second client speaking the relay's protocol (values typed by their first letter).
-        using var peer = new TcpClient("127.0.0.1", port);
-        var send = new StreamWriter(peer.GetStream()) { AutoFlush = true };
-        var read = new StreamReader(peer.GetStream());
-        send.WriteLine("{'op':'auth','user':'pb'}".Replace('\'', '"'));
-        send.WriteLine("{'op':'join','room':'duel','max':2,'name':'Bo','props':{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}}".Replace('\'', '"'));
+        var peer = new NetClient(new NetPeerConfiguration("SF2-Relay"));
+        peer.Start();
+        peer.Connect("127.0.0.1", port);
+        while ((NetConnectionStatus)Next(peer, NetIncomingMessageType.StatusChanged).ReadByte() != NetConnectionStatus.Connected) { }
+        foreach (string json in new[] { "{'op':'auth','user':'pb'}", "{'op':'join','room':'duel','max':2,'name':'Bo','props':{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}}" })
+        {
+            NetOutgoingMessage m = peer.CreateMessage();
+            m.Write(json.Replace('\'', '"'));
+            peer.SendMessage(m, NetDeliveryMethod.ReliableOrdered);
+        }
         Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
         JObject rpc;
-        while ((string)(rpc = JObject.Parse(read.ReadLine()))["op"] != "rpc") { }
+        while ((string)(rpc = JObject.Parse(Next(peer, NetIncomingMessageType.Data).ReadString()))["op"] != "rpc") { }
+        peer.Shutdown("bye");
         relay.Stop();
         PhotonNetwork.Disconnect();
 

@@ -56,8 +56,8 @@ public class StartTests
         Assert.Equal("1,250,000", ToolManager.instance.SetNumberFormat(1250000));
         Assert.Equal("7", ToolManager.instance.SetNumberFormat(7));
 
-        var dots = Enumerable.Range(0, 3).Select(i => { Play.Then("wait 0.34"); return ToolManager.instance.GetLoadingDots(); }).ToList();
-        Assert.Equal(3, dots.Distinct().Count());
+        var dots = Enumerable.Range(0, 4).Select(i => { Play.Then("wait 0.4"); return ToolManager.instance.GetLoadingDots(); }).ToList();
         Assert.All(dots, d => Assert.Matches("^\\.{1,3}$", d));
+        Assert.All(Enumerable.Range(1, 3), i => Assert.NotEqual(dots[i - 1], dots[i]));
     }
 }

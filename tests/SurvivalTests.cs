@@ -26,11 +26,12 @@ public class SurvivalTests
         return 0;
     }
 
-    // Taps that side until its front enemy dies (a brute or blinker takes two).
+    // Taps that side until its front enemy dies (a brute takes two; a blinker that blinked behind is hit from the other side).
     static void Kill(int side)
     {
         Npc target = Front(side);
-        for (int i = 0; i < 3 && Front(side) == target; i++) Play.Then(side < 0 ? "tap left" : "tap right", "wait 0.3");
+        for (int i = 0; i < 3 && Front(side) == target; i++)
+            Play.Then((target.isBlinker && target.IsTriggered() ? -side : side) < 0 ? "tap left" : "tap right", "wait 0.3");
         Assert.NotSame(target, Front(side));
     }
 

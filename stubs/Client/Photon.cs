@@ -1,6 +1,6 @@
 // Stand-in for the rooms SDK (PUN: PhotonNetwork, PhotonView, PhotonPlayer and the rest, and
 // ExitGames.Client.Photon.Hashtable): a client of the server stand-in's room relay (stubs/Server/Relay.cs,
-// TCP, one JSON object a line) at GAME_SERVER:GAME_RELAY_PORT (default 127.0.0.1:5055). A background
+// UDP with Lidgren, one JSON object a message) at GAME_SERVER:GAME_RELAY_PORT (default 127.0.0.1:5055). A background
 // thread reads; the events are handled at the start of each frame while isMessageQueueRunning, and the
 // callbacks go by name to every running MonoBehaviour. Property values keep their type (int, float,
 // double, bool, string).
@@ -9,11 +9,10 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using Lidgren.Network;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -106,8 +105,7 @@ public static class PhotonNetwork
     class Link
     {
         public readonly ConcurrentQueue<JObject> inbox = new ConcurrentQueue<JObject>();
-        public TcpClient tcp;
-        public StreamWriter writer;
+        public NetClient client;
     }
 
     static Link link;
@@ -136,30 +134,47 @@ public static class PhotonNetwork
         if (link != null) return false;
         string host = Environment.GetEnvironmentVariable("GAME_SERVER") is string h && h != "" ? h : "127.0.0.1";
         int port = int.TryParse(Environment.GetEnvironmentVariable("GAME_RELAY_PORT"), out int p) ? p : 5055;
-        var l = new Link();
-        try { l.tcp = new TcpClient(host, port); }
-        catch (SocketException e) { Debug.Log("rooms: cannot connect to " + host + ":" + port + ": " + e.Message); return false; }
-        l.writer = new StreamWriter(l.tcp.GetStream()) { AutoFlush = true };
-        var reader = new StreamReader(l.tcp.GetStream());
+        var l = new Link { client = new NetClient(new NetPeerConfiguration("SF2-Relay")) };
+        l.client.Start();
+        l.client.Connect(host, port);
+        if (!Connected(l.client))
+        {
+            Debug.Log("rooms: cannot connect to " + host + ":" + port);
+            l.client.Shutdown("bye");
+            return false;
+        }
         new Thread(() =>
         {
-            try
+            while (l.client.Status == NetPeerStatus.Running)
             {
-                string line;
-                while ((line = reader.ReadLine()) != null)
+                NetIncomingMessage message = l.client.WaitMessage(100);
+                if (message == null) continue;
+                if (message.MessageType == NetIncomingMessageType.Data)
                 {
-                    var m = JObject.Parse(line);
+                    var m = JObject.Parse(message.ReadString());
                     if ((string)m["op"] == "auth") offset = (double)m["t"] - clock.Elapsed.TotalSeconds;
                     l.inbox.Enqueue(m);
                 }
+                else if (message.MessageType == NetIncomingMessageType.StatusChanged && (NetConnectionStatus)message.ReadByte() == NetConnectionStatus.Disconnected)
+                    l.inbox.Enqueue(new JObject { ["op"] = "closed" });
+                l.client.Recycle(message);
             }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
-            l.inbox.Enqueue(new JObject { ["op"] = "closed" });
         }) { IsBackground = true }.Start();
         link = l;
         var parameters = AuthValues?.parameters ?? new Dictionary<string, string>();
         Send(new JObject { ["op"] = "auth", ["user"] = parameters.GetValueOrDefault("user"), ["username"] = parameters.GetValueOrDefault("username") });
         return true;
+    }
+
+    /// <summary>Reads the client's messages until it is connected (true) or 5 s have passed.</summary>
+    static bool Connected(NetPeer client)
+    {
+        for (var until = DateTime.UtcNow.AddSeconds(5); DateTime.UtcNow < until;)
+        {
+            NetIncomingMessage message = client.WaitMessage(100);
+            if (message?.MessageType == NetIncomingMessageType.StatusChanged && (NetConnectionStatus)message.ReadByte() == NetConnectionStatus.Connected) return true;
+        }
+        return false;
     }
 
     public static bool JoinLobby(TypedLobby lobby)
@@ -196,7 +211,7 @@ public static class PhotonNetwork
     public static void Disconnect()
     {
         if (link == null) return;
-        link.tcp.Close();
+        link.client.Shutdown("bye");
         link = null;
         connected = insideLobby = false;
         room = null;
@@ -205,8 +220,10 @@ public static class PhotonNetwork
 
     internal static void Send(JObject m)
     {
-        try { link?.writer.WriteLine(m.ToString(Formatting.None)); }
-        catch (IOException) { }
+        if (link == null) return;
+        NetOutgoingMessage message = link.client.CreateMessage();
+        message.Write(m.ToString(Formatting.None));
+        link.client.SendMessage(message, NetDeliveryMethod.ReliableOrdered);
     }
 
     // Values travel as strings that start with their type: i int, f float, d double, b bool, s string.

@@ -13,7 +13,7 @@ backend.Start(httpPort);
 Console.WriteLine($"backend listening on http port {httpPort}");
 new Matchmaking().Start(matchmakingPort);
 new Relay(backend).Start(relayPort);
-Console.WriteLine($"matchmaking on udp port {matchmakingPort}, room relay on tcp port {relayPort}");
+Console.WriteLine($"matchmaking on udp port {matchmakingPort}, room relay on udp port {relayPort}");
 
 string line;
 while ((line = Console.ReadLine()) != null)

@@ -1,57 +1,49 @@
-// Stand-in for the rooms service that the rooms SDK stand-in (stubs/Client/Photon.cs) connects to: TCP,
-// one JSON object a line each way. Custom authentication answered from the backend's data, rooms with
+// Stand-in for the rooms service that the rooms SDK stand-in (stubs/Client/Photon.cs) connects to: UDP
+// (Lidgren, app id SF2-Relay), one JSON object a message each way, reliable and ordered. Custom authentication answered from the backend's data, rooms with
 // players, player and room properties (values kept as the client encodes them), master client, RPCs
 // stamped with the relay's clock, scene objects cached for players who join later.
 using System.Collections.Specialized;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
+using Lidgren.Network;
 
 public class Relay
 {
-    class Client { public StreamWriter Out; public int Id; public string Name; public JsonObject Props = new(); public Room Room; }
+    class Client { public NetConnection Conn; public int Id; public string Name; public JsonObject Props = new(); public Room Room; }
     class Room { public string Name; public int Max, Master; public readonly List<Client> Players = new(); public readonly JsonObject Props = new(); public readonly List<JsonObject> Objects = new(); }
 
     readonly Backend backend;
     readonly Dictionary<string, Room> rooms = new();
     readonly Stopwatch clock = Stopwatch.StartNew();
-    TcpListener listener;
+    NetServer server;
     int ids;
 
     public Relay(Backend backend) { this.backend = backend; }
 
     public void Start(int port)
     {
-        listener = new TcpListener(IPAddress.Any, port);
-        listener.Start();
+        server = new NetServer(new NetPeerConfiguration("SF2-Relay") { Port = port });
+        server.Start();
         new Thread(() =>
         {
-            while (true)
+            while (server.Status == NetPeerStatus.Running)
             {
-                TcpClient tcp;
-                try { tcp = listener.AcceptTcpClient(); } catch { return; }
-                new Thread(() => Serve(tcp)) { IsBackground = true }.Start();
+                NetIncomingMessage m = server.WaitMessage(100);
+                if (m == null) continue;
+                if (m.MessageType == NetIncomingMessageType.StatusChanged)
+                {
+                    var status = (NetConnectionStatus)m.ReadByte();
+                    if (status == NetConnectionStatus.Connected) m.SenderConnection.Tag = new Client { Conn = m.SenderConnection, Id = ++ids };
+                    else if (status == NetConnectionStatus.Disconnected && m.SenderConnection.Tag is Client gone) Leave(gone);
+                }
+                else if (m.MessageType == NetIncomingMessageType.Data && m.SenderConnection.Tag is Client c)
+                    Handle(c, JsonNode.Parse(m.ReadString()).AsObject());
+                server.Recycle(m);
             }
         }) { IsBackground = true }.Start();
     }
 
-    public void Stop() => listener?.Stop();
-
-    void Serve(TcpClient tcp)
-    {
-        var c = new Client { Out = new StreamWriter(tcp.GetStream()) { AutoFlush = true }, Id = Interlocked.Increment(ref ids) };
-        var reader = new StreamReader(tcp.GetStream());
-        try
-        {
-            string line;
-            while ((line = reader.ReadLine()) != null)
-                lock (rooms) Handle(c, JsonNode.Parse(line).AsObject());
-        }
-        catch (IOException) { }
-        lock (rooms) Leave(c);
-        tcp.Close();
-    }
+    public void Stop() => server?.Shutdown("bye");
 
     void Handle(Client c, JsonObject m)
     {
@@ -149,6 +141,8 @@ public class Relay
     void Send(Client c, JsonObject m)
     {
         if (!m.ContainsKey("t")) m["t"] = clock.Elapsed.TotalSeconds;
-        try { c.Out.WriteLine(m.ToJsonString()); } catch (IOException) { }
+        NetOutgoingMessage o = server.CreateMessage();
+        o.Write(m.ToJsonString());
+        server.SendMessage(o, c.Conn, NetDeliveryMethod.ReliableOrdered);
     }
 }
