@@ -362,7 +362,7 @@ public static class PhotonNetwork
 
     static void Callback(string name, object value = null)
     {
-        foreach (var b in Engine.Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.awoken && b.enabled).ToList())
+        foreach (var b in Engine.Running())
             if (!b.destroyed) b.Call(name, value);
     }
 }

@@ -59,7 +59,7 @@ namespace UnityEngine
             return all.Where(c => c.gameObject.activeInHierarchy).Concat(all.Where(c => !c.gameObject.activeInHierarchy)).ToList();
         }
 
-        static List<MonoBehaviour> Running()
+        internal static List<MonoBehaviour> Running()
         {
             return Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.awoken && b.enabled).ToList();
         }
