@@ -15,7 +15,6 @@ static class Play
     public static void Start(string prefs, params string[] commands)
     {
         Environment.SetEnvironmentVariable("PLAYER_PREFS", prefs);
-        PlayerPrefs.Reload();
         Engine.Reset();
         SetupManager.data = null;
         GameStart.Setup();

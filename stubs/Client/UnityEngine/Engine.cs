@@ -34,7 +34,6 @@ namespace UnityEngine
         /// <summary>Marks a made object as a template that never runs, optionally loadable by path.</summary>
         public static GameObject Prefab(GameObject g, string path = null)
         {
-            objects.Remove(g);
             foreach (var t in Tree(g.transform)) { t.gameObject.isPrefab = true; objects.Remove(t.gameObject); }
             if (path != null) prefabs[path] = g;
             return g;

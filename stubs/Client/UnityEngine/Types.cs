@@ -190,26 +190,28 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, object> values;
+        static string readFrom;
 
         static string FilePath { get { return Environment.GetEnvironmentVariable("PLAYER_PREFS") is string p && p != "" ? p : "prefs.json"; } }
 
+        // What the file holds, read again when the setting names another file.
         static Dictionary<string, object> Values
         {
             get
             {
-                if (values == null)
-                    values = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) : new Dictionary<string, object>();
+                if (readFrom != FilePath)
+                {
+                    readFrom = FilePath;
+                    values = File.Exists(readFrom) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(readFrom)) : new Dictionary<string, object>();
+                }
                 return values;
             }
         }
 
-        /// <summary>Forgets what was read, so the next call reads the file again.</summary>
-        public static void Reload() { values = null; }
-
         static void Set(string key, object value)
         {
             Values[key] = value;
-            File.WriteAllText(FilePath, JsonConvert.SerializeObject(values));
+            File.WriteAllText(readFrom, JsonConvert.SerializeObject(values));
         }
 
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) ? Convert.ToInt32(v) : defaultValue; }
