@@ -101,7 +101,6 @@ namespace UnityEngine
                 objects.Remove(t.gameObject);
             }
             g.transform.SetParent(null);
-            objects.Remove(g);
         }
 
         internal static void DestroyComponent(Component c)
