@@ -9,6 +9,9 @@ public static partial class GameStart
         SceneTools(canvas.transform);
         ItemsPanel panel = Add<ItemsPanel>("ItemsPanel", canvas.transform);
         panel.itemsText = Label("ItemsList", panel.transform);
+        panel.itemText = Label("Item", panel.transform);
+        Label("Souls", canvas.transform).gameObject.AddComponent<SoulsText>();
+        Label("Jades", canvas.transform).gameObject.AddComponent<JadesText>();
         panel.categoryButtons = Many(6, i =>
         {
             CategoryButton button = Add<CategoryButton>("CategoryButton" + i, panel.transform);
@@ -28,13 +31,27 @@ public static partial class GameStart
         StatDescriptionPopup pop = Popup<StatDescriptionPopup>("StatDescriptionPopup", canvas.transform, true);
         pop.dresser = showcase;
         pop.anim = showcase.anim;
-        foreach (string id in new[] { "shock", "slowTime", "block" })
+        panel.showcase = showcase;
+        panel.stats = Many(4, i =>
         {
-            ItemStat stat = Add<ItemStat>("ItemStat" + id, panel.transform);
+            ItemStat stat = Add<ItemStat>("ItemStat" + i, panel.transform);
             stat.icon = stat.gameObject.AddComponent<Image>();
             stat.value = Label("Value", stat.transform);
-            stat.id = id;
             stat.pop = pop;
-        }
+            return stat;
+        });
+        panel.tierButtons = Many(3, i =>
+        {
+            TierButton tier = Add<TierButton>("TierButton" + i, panel.transform);
+            tier.image = tier.gameObject.AddComponent<Image>();
+            tier.text = Label("Text", tier.transform, (i + 1).ToString());
+            tier.lockObj = Label("Lock", tier.transform, "Locked").gameObject;
+            return tier;
+        });
+
+        // Buying an item other than a weapon: a button and an amount for souls, then for jades.
+        panel.buyPopup = Popup<BuyPopup>("BuyPopup", canvas.transform, true);
+        panel.buyPopup.buttons = Many(2, i => Add<Button>("BuyButton" + i, panel.buyPopup.transform));
+        panel.buyPopup.amounts = Many(2, i => Label("Amount", panel.buyPopup.buttons[i].transform));
     }
 }
