@@ -1,5 +1,6 @@
 // Stand-in for the game's backend web servers: the .php paths of PhpFileList (sign-in record, score and
-// duel posts, four leaderboards, startup player data with pending rewards), data kept in memory.
+// duel posts, four leaderboards, startup player data with pending rewards), data kept in memory; daily
+// lists reset at 07:00 UTC, weekly ones on Sunday at 07:00 UTC.
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Net;
@@ -23,7 +24,13 @@ public class Backend
 
     public Backend(string duelIp) { this.duelIp = duelIp; }
 
-    static int Week(DateTime d) => ISOWeek.GetYear(d) * 100 + ISOWeek.GetWeekOfYear(d);
+    // Days start at 07:00 UTC; weeks on Sunday at 07:00 UTC, 17 hours before an ISO week's Monday.
+    static DateTime Day(DateTime d) => d.AddHours(-7).Date;
+    static int Week(DateTime d)
+    {
+        DateTime w = d.AddHours(17);
+        return ISOWeek.GetYear(w) * 100 + ISOWeek.GetWeekOfYear(w);
+    }
     static string S(double v) => v.ToString(CultureInfo.InvariantCulture);
 
     public void Start(int port)
@@ -85,7 +92,7 @@ public class Backend
                 {
                     Player p = Get(q["playerId"]);
                     int score = int.TryParse(q["score"], out int s) ? s : 0;
-                    if (p.DailyDate != now.Date) { p.DailyDate = now.Date; p.DailyScore = 0; }
+                    if (p.DailyDate != Day(now)) { p.DailyDate = Day(now); p.DailyScore = 0; }
                     p.DailyScore = Math.Max(p.DailyScore, score);
                     p.BestScore = Math.Max(p.BestScore, score);
                     p.Multiplier = q["multiplier"] ?? p.Multiplier;
@@ -101,7 +108,7 @@ public class Backend
                     return (200, "ok");
                 }
                 case "getDailyLeaderboardData.php":
-                    return List(Players.Values.Where(p => p.DailyDate == now.Date && p.DailyScore > 0).OrderByDescending(p => p.DailyScore), true, now);
+                    return List(Players.Values.Where(p => p.DailyDate == Day(now) && p.DailyScore > 0).OrderByDescending(p => p.DailyScore), true, now);
                 case "getOverallNormalLeaderboardData.php":
                     return List(Players.Values.Where(p => p.BestScore > 0).OrderByDescending(p => p.BestScore), false, now);
                 case "getWeeklyLeaderboardData.php":
@@ -113,7 +120,7 @@ public class Backend
                     Player p = Players.GetValueOrDefault(q["playerId"] ?? "") ?? new Player();
                     string body = JsonSerializer.Serialize(new
                     {
-                        dailyHighScore = p.DailyDate == now.Date ? p.DailyScore : 0,
+                        dailyHighScore = p.DailyDate == Day(now) ? p.DailyScore : 0,
                         dailyReward = p.DailyReward, weeklyReward = p.WeeklyReward,
                         rating = p.Rating, duelIp
                     });
