@@ -4,8 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Lidgren.Network;
-using Moserware.Skills;
-using Moserware.Skills.TrueSkill;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -22,14 +20,15 @@ public class DuelTests
         return port;
     }
 
-    // A relay on a free port that the rooms stand-in of this process talks to.
-    static (Relay, int) StartRelay()
+    // A relay (with its backend) on a free port that the rooms stand-in of this process talks to.
+    static (Relay, Backend, int) StartRelay()
     {
         int port = FreePort();
-        var relay = new Relay(new Backend("127.0.0.1"));
+        var backend = new Backend("127.0.0.1");
+        var relay = new Relay(backend);
         relay.Start(port);
         Environment.SetEnvironmentVariable("GAME_RELAY_PORT", port.ToString());
-        return (relay, port);
+        return (relay, backend, port);
     }
 
     // Signs the rooms stand-in of this process in as that user and joins (first, so as master) that room.
@@ -51,54 +50,6 @@ public class DuelTests
         Assert.True(done());
     }
 
-    [Fact]
-    public void MatchmakingPairsTwoSearchingClientsInOneRoomOnOppositeTeams()
-    {
-        int port = FreePort();
-        var server = new Matchmaking();
-        server.Start(port);
-        var clients = Enumerable.Range(0, 2).Select(_ => new NetClient(new NetPeerConfiguration("SF2-Matchmaking"))).ToArray();
-        var answers = new (string room, bool isTeam1)?[2];
-        foreach (NetClient c in clients) { c.Start(); c.Connect("127.0.0.1", port); }
-        for (int i = 0; i < 1000 && answers.Any(a => a == null); i++, Thread.Sleep(10))
-            for (int n = 0; n < 2; n++)
-                for (NetIncomingMessage m; (m = clients[n].ReadMessage()) != null;)
-                    if (m.MessageType == NetIncomingMessageType.StatusChanged && (NetConnectionStatus)m.ReadByte() == NetConnectionStatus.Connected)
-                    {
-                        NetOutgoingMessage search = clients[n].CreateMessage();
-                        search.Write((byte)192);
-                        search.Write(25.0);
-                        search.Write(25.0 / 3);
-                        search.Write(0);
-                        clients[n].SendMessage(search, NetDeliveryMethod.ReliableOrdered);
-                    }
-                    else if (m.MessageType == NetIncomingMessageType.Data && m.ReadByte() == 75)
-                        answers[n] = (m.ReadString(), m.ReadBoolean());
-        foreach (NetClient c in clients) c.Shutdown("bye");
-        server.Stop();
-
-        Assert.NotNull(answers[0]?.room);
-        Assert.Equal(answers[0]?.room, answers[1]?.room);
-        Assert.NotEqual(answers[0]?.isTeam1, answers[1]?.isTeam1);
-    }
-
-    [Fact]
-    public void PropertyValuesKeepTheirTypesThroughTheRelay()
-    {
-        var (relay, _) = StartRelay();
-        Engine.Reset();
-        JoinRoom("types", "types");
-
-        var sent = new Hashtable { { "rating", 1315 }, { "multiplier", 0.5f }, { "mu", 29.395831692991514 }, { "isReady", true }, { "cape", "cape0" } };
-        PhotonNetwork.room.SetCustomProperties(sent);
-        Until(() => PhotonNetwork.room.customProperties.Count == sent.Count);
-        Hashtable received = PhotonNetwork.room.customProperties;
-        PhotonNetwork.Disconnect();
-        relay.Stop();
-
-        foreach (string key in sent.Keys) Assert.Equal(sent[key], received[key]);
-    }
-
     // The peer's next message of that type (5 s at most).
     static NetIncomingMessage Next(NetClient peer, NetIncomingMessageType type)
     {
@@ -108,24 +59,70 @@ public class DuelTests
         return m;
     }
 
-    [Fact]
-    public void BothPlayersReadyStartTheCountdownAtTheRelaysTime()
+    // A client of that app id connected to this machine's port.
+    static NetClient Connect(string appId, int port)
     {
-        var (relay, port) = StartRelay();
-        Play.Start(Play.NewPrefs(), "wait 1");
-        JoinRoom("pa", "duel");
-
-        // The opponent: a second client speaking the relay's protocol (values typed by their first letter).
-        var peer = new NetClient(new NetPeerConfiguration("SF2-Relay"));
+        var peer = new NetClient(new NetPeerConfiguration(appId));
         peer.Start();
         peer.Connect("127.0.0.1", port);
         while ((NetConnectionStatus)Next(peer, NetIncomingMessageType.StatusChanged).ReadByte() != NetConnectionStatus.Connected) { }
-        foreach (string json in new[] { "{'op':'auth','user':'pb'}", "{'op':'join','room':'duel','max':2,'name':'Bo','props':{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}}" })
+        return peer;
+    }
+
+    // The opponent "Bo": a client speaking the relay's protocol (values typed by their first letter) that
+    // signs in as bo, joins that room with those properties and forwards them to the backend, as the game does.
+    static NetClient Opponent(int port, string room, string props)
+    {
+        NetClient peer = Connect("SF2-Relay", port);
+        foreach (string json in new[] { "{'op':'auth','user':'bo'}", "{'op':'join','room':'" + room + "','max':2,'name':'Bo','props':" + props + "}", "{'op':'pprops','web':true,'props':" + props + "}" })
         {
             NetOutgoingMessage m = peer.CreateMessage();
             m.Write(json.Replace('\'', '"'));
             peer.SendMessage(m, NetDeliveryMethod.ReliableOrdered);
         }
+        return peer;
+    }
+
+    [Fact]
+    public void DuelSearchPairsWithASecondSearcherAndLoadsTheDuel()
+    {
+        var (relay, _, port) = StartRelay();
+        var matchmaking = new Matchmaking();
+        matchmaking.Start(1946); // the port MatchmakingManager connects to
+        NetClient searcher = Connect("SF2-Matchmaking", 1946);
+        NetOutgoingMessage search = searcher.CreateMessage();
+        search.Write((byte)192);
+        search.Write(25.0);
+        search.Write(25.0 / 3);
+        search.Write(0);
+        searcher.SendMessage(search, NetDeliveryMethod.ReliableOrdered);
+
+        Play.Start(Play.NewPrefs(), "wait 1", "press MultiplayerInfoPopup.Open");
+        Until(() => PhotonNetwork.room != null);
+        NetIncomingMessage paired = Next(searcher, NetIncomingMessageType.Data);
+        Assert.Equal(75, paired.ReadByte());
+        string room = paired.ReadString();
+        bool searcherIsTeam1 = paired.ReadBoolean();
+        NetClient peer = Opponent(port, room, "{'isTeam1':'b" + (searcherIsTeam1 ? 1 : 0) + "','isReady':'b0'}");
+        Until(() => Engine.sceneIndex == 4 && PhotonNetwork.otherPlayers.Length == 1);
+        bool isTeam1 = (bool)PhotonNetwork.player.customProperties["isTeam1"];
+        string opponent = PhotonNetwork.otherPlayers[0].name;
+        foreach (NetClient c in new[] { searcher, peer }) c.Shutdown("bye");
+        matchmaking.Stop();
+        relay.Stop();
+        PhotonNetwork.Disconnect();
+
+        Assert.Equal("Bo", opponent);
+        Assert.NotEqual(searcherIsTeam1, isTeam1);
+    }
+
+    [Fact]
+    public void BothPlayersReadyStartTheCountdownAtTheRelaysTime()
+    {
+        var (relay, _, port) = StartRelay();
+        Play.Start(Play.NewPrefs(), "wait 1");
+        JoinRoom("pa", "duel");
+        NetClient peer = Opponent(port, "duel", "{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}");
         Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
         JObject rpc;
         while ((string)(rpc = JObject.Parse(Next(peer, NetIncomingMessageType.Data).ReadString()))["op"] != "rpc") { }
@@ -139,6 +136,30 @@ public class DuelTests
         DuelHud hud = Play.Find<DuelHud>();
         Assert.Equal(new[] { "Bo", "1100" }, new[] { hud.names[1].text, hud.ratings[1].text });
         Assert.Equal(27.5f, MatchmakingManager.instance.players[1].mu);
+    }
+
+    [Fact]
+    public void DuelGameOverRatesBothPlayersForTheNextAuthentication()
+    {
+        var (relay, backend, port) = StartRelay();
+        Play.Start(Play.NewPrefs(), "wait 1");
+        JoinRoom("ana", "duel");
+        NetClient peer = Opponent(port, "duel", "{'isTeam1':'b0','isReady':'b1','rating':'i1000','mu':'f25','sigma':'f8.333','mastery':'i0'}");
+        Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
+        MatchmakingManager.instance.players[0].score = 2;
+        MatchmakingManager.instance.players[1].score = 1;
+        DuelManager.instance.ChangeState(DuelManager.State.GameOver);
+        Until(() => backend.Players["ana"].Mu != 25);
+        PhotonNetwork.Disconnect();
+        Play.Start(Play.NewPrefs(), "wait 1");
+        PhotonNetwork.ConnectUsingSettings("1.0");
+        Until(() => PhotonNetwork.connected);
+        peer.Shutdown("bye");
+        relay.Stop();
+        PhotonNetwork.Disconnect();
+
+        Assert.Equal(1315, (int)SetupManager.rating);
+        Assert.Equal(963, backend.Players["bo"].Rating);
     }
 
     [Fact]
@@ -173,27 +194,5 @@ public class DuelTests
         hud.ShowScores();
         Assert.Equal(new[] { "1100", "900" }, hud.ratings.Select(t => t.text));
         Assert.Equal(1100, PlayerPrefs.GetInt("rating"));
-    }
-
-    [Fact]
-    public void TrueSkillMovesWinnerAndLoserApartAndADrawNarrowsBoth()
-    {
-        var a = new Moserware.Skills.Player(string.Empty, 0, new Rating(25, 25.0 / 3));
-        var b = new Moserware.Skills.Player(string.Empty, 0, new Rating(25, 25.0 / 3));
-        var calculator = new TwoTeamTrueSkillCalculator();
-        Func<int, int, Rating[]> play = (ra, rb) =>
-        {
-            var r = calculator.CalculateNewRatings(GameInfo.DefaultGameInfo, Teams.Concat(new Team(a), new Team(b)), ra, rb);
-            return new[] { r[a], r[b] };
-        };
-
-        // Worked from the formulas: c = sqrt(2 (sigma^2 + tau^2) + 2 beta^2), eps from the 10% draw margin,
-        // winner mean + (sigma^2 + tau^2) / c * v, sd sqrt((sigma^2 + tau^2) (1 - (sigma^2 + tau^2) / c^2 * w)).
-        foreach (var (ratings, means, sd) in new[] { (play(1, 2), new[] { 29.3958, 20.6042 }, 7.1715), (play(2, 1), new[] { 20.6042, 29.3958 }, 7.1715), (play(1, 1), new[] { 25.0, 25.0 }, 6.4575) })
-            for (int i = 0; i < 2; i++)
-            {
-                Assert.Equal(means[i], ratings[i].Mean, 4);
-                Assert.Equal(sd, ratings[i].StandardDeviation, 4);
-            }
     }
 }

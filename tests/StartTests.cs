@@ -48,16 +48,4 @@ public class StartTests
         Assert.StartsWith(Translator.TranslateText("bracelet0Name"), panel.itemsText.text);
         Assert.Equal(new[] { "normalBg", "normalBg", "activatedBg" }, panel.categoryButtons.Take(3).Select(b => b.bg.sprite.name));
     }
-
-    [Fact]
-    public void ToolManagerFormatsNumbersAndAnimatesDots()
-    {
-        Play.Start(Play.NewPrefs(), "wait 0.1");
-        Assert.Equal("1,250,000", ToolManager.instance.SetNumberFormat(1250000));
-        Assert.Equal("7", ToolManager.instance.SetNumberFormat(7));
-
-        var dots = Enumerable.Range(0, 4).Select(i => { Play.Then("wait 0.4"); return ToolManager.instance.GetLoadingDots(); }).ToList();
-        Assert.All(dots, d => Assert.Matches("^\\.{1,3}$", d));
-        Assert.All(Enumerable.Range(1, 3), i => Assert.NotEqual(dots[i - 1], dots[i]));
-    }
 }

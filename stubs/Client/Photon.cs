@@ -69,11 +69,12 @@ public class PhotonPlayer
     public string name;
     public ExitGames.Client.Photon.Hashtable customProperties = new ExitGames.Client.Photon.Hashtable();
 
-    /// <summary>Sets them here at once; the local player's go to the others in its room through the relay.</summary>
+    /// <summary>Sets them here at once; the local player's go to the others in its room through the relay
+    /// (with webForward also to the backend).</summary>
     public void SetCustomProperties(ExitGames.Client.Photon.Hashtable propertiesToSet, ExitGames.Client.Photon.Hashtable expectedValues = null, bool webForward = false)
     {
         foreach (DictionaryEntry e in propertiesToSet.Cast<DictionaryEntry>().ToList()) customProperties[e.Key] = e.Value;
-        if (this == PhotonNetwork.player) PhotonNetwork.Send(new JObject { ["op"] = "pprops", ["props"] = PhotonNetwork.Encode(propertiesToSet) });
+        if (this == PhotonNetwork.player) PhotonNetwork.Send(new JObject { ["op"] = "pprops", ["props"] = PhotonNetwork.Encode(propertiesToSet), ["web"] = webForward });
     }
 }
 
@@ -82,10 +83,11 @@ public class Room
     public int playerCount { get { return PhotonNetwork.playerList.Length; } }
     public ExitGames.Client.Photon.Hashtable customProperties = new ExitGames.Client.Photon.Hashtable();
 
-    /// <summary>Changes them on every client in the room when the relay sends them back.</summary>
+    /// <summary>Changes them on every client in the room when the relay sends them back (with webForward the
+    /// relay also hands them to the backend).</summary>
     public void SetCustomProperties(ExitGames.Client.Photon.Hashtable propertiesToSet, ExitGames.Client.Photon.Hashtable expectedValues = null, bool webForward = false)
     {
-        PhotonNetwork.Send(new JObject { ["op"] = "rprops", ["props"] = PhotonNetwork.Encode(propertiesToSet) });
+        PhotonNetwork.Send(new JObject { ["op"] = "rprops", ["props"] = PhotonNetwork.Encode(propertiesToSet), ["web"] = webForward });
     }
 }
 

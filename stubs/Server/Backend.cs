@@ -1,11 +1,16 @@
 // Stand-in for the game's backend web servers: the .php paths of PhpFileList (sign-in record, score and
 // duel posts, four leaderboards, startup player data with pending rewards), data kept in memory; daily
-// lists reset at 07:00 UTC, weekly ones on Sunday at 07:00 UTC.
+// lists reset at 07:00 UTC, weekly ones on Sunday at 07:00 UTC. The room relay forwards property changes
+// sent with webForward: the players' mu, sigma and isTeam1, then the room's final team1Score and
+// team2Score, on which both players are rated by TrueSkill (stubs/Client/Moserware.Skills.cs).
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
+using Moserware.Skills;
+using Moserware.Skills.TrueSkill;
 
 public class Backend
 {
@@ -19,6 +24,7 @@ public class Backend
     }
 
     public readonly Dictionary<string, Player> Players = new();
+    readonly Dictionary<string, Dictionary<string, JsonObject>> forwarded = new(); // room -> player -> properties
     readonly string duelIp;
     HttpListener listener;
 
@@ -64,6 +70,36 @@ public class Backend
             if (daily) p.DailyReward = reward; else p.WeeklyReward = reward;
         }
         Console.WriteLine($"reward for {player}: {(daily ? "daily" : "weekly")} {reward} (handed out on its next getPlayerData)");
+    }
+
+    /// <summary>Property changes forwarded by the relay from a room: a player's (user) or the room's (user null).
+    /// Values come as the rooms stand-in encodes them: their type's letter, then the value.</summary>
+    public void Forward(string room, string user, JsonObject props)
+    {
+        lock (Players)
+        {
+            if (!forwarded.TryGetValue(room, out var players)) forwarded[room] = players = new();
+            if (user != null)
+            {
+                if (!players.TryGetValue(user, out JsonObject into)) players[user] = into = new();
+                foreach (var p in props) into[p.Key] = p.Value?.DeepClone();
+                return;
+            }
+            if (!props.ContainsKey("team1Score") || !props.ContainsKey("team2Score")) return;
+            forwarded.Remove(room);
+            double Value(JsonNode v) => double.Parse(((string)v).Substring(1), CultureInfo.InvariantCulture);
+            double team1 = Value(props["team1Score"]), team2 = Value(props["team2Score"]);
+            var rated = players.OrderBy(p => (string)p.Value["isTeam1"] != "b1").Select(p => (id: p.Key, skills: new Moserware.Skills.Player(p.Key, 0, new Rating(Value(p.Value["mu"]), Value(p.Value["sigma"]))))).ToList();
+            if (team1 == 0 && team2 == 0 || rated.Count != 2) return;
+            var ratings = new TwoTeamTrueSkillCalculator().CalculateNewRatings(GameInfo.DefaultGameInfo,
+                Teams.Concat(new Team(rated[0].skills), new Team(rated[1].skills)), team1 >= team2 ? 1 : 2, team2 >= team1 ? 1 : 2);
+            foreach (var (id, skills) in rated)
+            {
+                Player p = Get(id);
+                (p.Mu, p.Sigma) = (ratings[skills].Mean, ratings[skills].StandardDeviation);
+                Console.WriteLine($"rated {id} in {room} ({team1}:{team2}): mu {S(p.Mu)}, sigma {S(p.Sigma)}, rating {p.Rating}");
+            }
+        }
     }
 
     Player Get(string id)

@@ -1,7 +1,8 @@
 // Stand-in for the rooms service that the rooms SDK stand-in (stubs/Client/Photon.cs) connects to: UDP
 // (Lidgren, app id SF2-Relay), one JSON object a message each way, reliable and ordered. Custom authentication answered from the backend's data, rooms with
-// players, player and room properties (values kept as the client encodes them), master client, RPCs
-// stamped with the relay's clock, scene objects cached for players who join later.
+// players, player and room properties (values kept as the client encodes them; changes sent with webForward
+// also go to the backend), master client, RPCs stamped with the relay's clock, scene objects cached for
+// players who join later.
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Text.Json.Nodes;
@@ -9,7 +10,7 @@ using Lidgren.Network;
 
 public class Relay
 {
-    class Client { public NetConnection Conn; public int Id; public string Name; public JsonObject Props = new(); public Room Room; }
+    class Client { public NetConnection Conn; public int Id; public string User, Name; public JsonObject Props = new(); public Room Room; }
     class Room { public string Name; public int Max, Master; public readonly List<Client> Players = new(); public readonly JsonObject Props = new(); public readonly List<JsonObject> Objects = new(); }
 
     readonly Backend backend;
@@ -57,6 +58,7 @@ public class Relay
                     Send(c, new JsonObject { ["op"] = "authfailed", ["message"] = "no user" });
                     break;
                 }
+                c.User = user;
                 var q = new NameValueCollection { ["user"] = user, ["username"] = (string)m["username"] };
                 Send(c, new JsonObject { ["op"] = "auth", ["id"] = c.Id, ["data"] = JsonNode.Parse(backend.Handle("/authentication.php", q).body) });
                 break;
@@ -86,11 +88,14 @@ public class Relay
             case "pprops":
                 Merge(c.Props, m["props"]);
                 m["id"] = c.Id;
-                if (r != null) All(r, m, c);
+                if (r == null) break;
+                if ((bool?)m["web"] == true) backend.Forward(r.Name, c.User, m["props"].AsObject());
+                All(r, m, c);
                 break;
             case "rprops":
                 if (r == null) break;
                 Merge(r.Props, m["props"]);
+                if ((bool?)m["web"] == true) backend.Forward(r.Name, null, m["props"].AsObject());
                 All(r, m);
                 break;
             case "master":
