@@ -1,10 +1,16 @@
 // Stand-in for the game's backend web servers: the .php paths of PhpFileList (sign-in record, score and
-// duel posts, four leaderboards, startup player data with pending rewards), data kept in memory.
+// duel posts, four leaderboards, startup player data with pending rewards), data kept in memory; daily
+// lists reset at 07:00 UTC, weekly ones on Sunday at 07:00 UTC. The room relay forwards property changes
+// sent with webForward: the players' mu, sigma and isTeam1, then the room's final team1Score and
+// team2Score, on which both players are rated by TrueSkill (stubs/Client/Moserware.Skills.cs).
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
+using Moserware.Skills;
+using Moserware.Skills.TrueSkill;
 
 public class Backend
 {
@@ -18,12 +24,19 @@ public class Backend
     }
 
     public readonly Dictionary<string, Player> Players = new();
+    readonly Dictionary<string, Dictionary<string, JsonObject>> forwarded = new(); // room -> player -> properties
     readonly string duelIp;
     HttpListener listener;
 
     public Backend(string duelIp) { this.duelIp = duelIp; }
 
-    static int Week(DateTime d) => ISOWeek.GetYear(d) * 100 + ISOWeek.GetWeekOfYear(d);
+    // Days start at 07:00 UTC; weeks on Sunday at 07:00 UTC, 17 hours before an ISO week's Monday.
+    static DateTime Day(DateTime d) => d.AddHours(-7).Date;
+    static int Week(DateTime d)
+    {
+        DateTime w = d.AddHours(17);
+        return ISOWeek.GetYear(w) * 100 + ISOWeek.GetWeekOfYear(w);
+    }
     static string S(double v) => v.ToString(CultureInfo.InvariantCulture);
 
     public void Start(int port)
@@ -59,6 +72,36 @@ public class Backend
         Console.WriteLine($"reward for {player}: {(daily ? "daily" : "weekly")} {reward} (handed out on its next getPlayerData)");
     }
 
+    /// <summary>Property changes forwarded by the relay from a room: a player's (user) or the room's (user null).
+    /// Values come as the rooms stand-in encodes them: their type's letter, then the value.</summary>
+    public void Forward(string room, string user, JsonObject props)
+    {
+        lock (Players)
+        {
+            if (!forwarded.TryGetValue(room, out var players)) forwarded[room] = players = new();
+            if (user != null)
+            {
+                if (!players.TryGetValue(user, out JsonObject into)) players[user] = into = new();
+                foreach (var p in props) into[p.Key] = p.Value?.DeepClone();
+                return;
+            }
+            if (!props.ContainsKey("team1Score") || !props.ContainsKey("team2Score")) return;
+            forwarded.Remove(room);
+            double Value(JsonNode v) => double.Parse(((string)v).Substring(1), CultureInfo.InvariantCulture);
+            double team1 = Value(props["team1Score"]), team2 = Value(props["team2Score"]);
+            var rated = players.OrderBy(p => (string)p.Value["isTeam1"] != "b1").Select(p => (id: p.Key, skills: new Moserware.Skills.Player(p.Key, 0, new Rating(Value(p.Value["mu"]), Value(p.Value["sigma"]))))).ToList();
+            if (team1 == 0 && team2 == 0 || rated.Count != 2) return;
+            var ratings = new TwoTeamTrueSkillCalculator().CalculateNewRatings(GameInfo.DefaultGameInfo,
+                Teams.Concat(new Team(rated[0].skills), new Team(rated[1].skills)), team1 >= team2 ? 1 : 2, team2 >= team1 ? 1 : 2);
+            foreach (var (id, skills) in rated)
+            {
+                Player p = Get(id);
+                (p.Mu, p.Sigma) = (ratings[skills].Mean, ratings[skills].StandardDeviation);
+                Console.WriteLine($"rated {id} in {room} ({team1}:{team2}): mu {S(p.Mu)}, sigma {S(p.Sigma)}, rating {p.Rating}");
+            }
+        }
+    }
+
     Player Get(string id)
     {
         id ??= "";
@@ -85,7 +128,7 @@ public class Backend
                 {
                     Player p = Get(q["playerId"]);
                     int score = int.TryParse(q["score"], out int s) ? s : 0;
-                    if (p.DailyDate != now.Date) { p.DailyDate = now.Date; p.DailyScore = 0; }
+                    if (p.DailyDate != Day(now)) { p.DailyDate = Day(now); p.DailyScore = 0; }
                     p.DailyScore = Math.Max(p.DailyScore, score);
                     p.BestScore = Math.Max(p.BestScore, score);
                     p.Multiplier = q["multiplier"] ?? p.Multiplier;
@@ -101,7 +144,7 @@ public class Backend
                     return (200, "ok");
                 }
                 case "getDailyLeaderboardData.php":
-                    return List(Players.Values.Where(p => p.DailyDate == now.Date && p.DailyScore > 0).OrderByDescending(p => p.DailyScore), true, now);
+                    return List(Players.Values.Where(p => p.DailyDate == Day(now) && p.DailyScore > 0).OrderByDescending(p => p.DailyScore), true, now);
                 case "getOverallNormalLeaderboardData.php":
                     return List(Players.Values.Where(p => p.BestScore > 0).OrderByDescending(p => p.BestScore), false, now);
                 case "getWeeklyLeaderboardData.php":
@@ -113,7 +156,7 @@ public class Backend
                     Player p = Players.GetValueOrDefault(q["playerId"] ?? "") ?? new Player();
                     string body = JsonSerializer.Serialize(new
                     {
-                        dailyHighScore = p.DailyDate == now.Date ? p.DailyScore : 0,
+                        dailyHighScore = p.DailyDate == Day(now) ? p.DailyScore : 0,
                         dailyReward = p.DailyReward, weeklyReward = p.WeeklyReward,
                         rating = p.Rating, duelIp
                     });
