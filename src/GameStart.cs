@@ -105,7 +105,7 @@ public static partial class GameStart
             previous = part.transform;
             return part;
         });
-        dresser.cloak.nodes[0].gameObject.AddComponent<SpriteRenderer>();
+        dresser.cloak.cloakSprite = dresser.cloak.nodes[0].gameObject.AddComponent<SpriteRenderer>();
 
         WeaponEffectAssigner effects = Add<WeaponEffectAssigner>("WeaponEffects", dresser.transform);
         effects.shinyEffect = effects.gameObject.AddComponent<_2dxFX_Shiny_Reflect>();

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -47,6 +48,19 @@ public class StartTests
         Assert.Equal(2, panel.category);
         Assert.StartsWith(Translator.TranslateText("bracelet0Name"), panel.itemsText.text);
         Assert.Equal(new[] { "normalBg", "normalBg", "activatedBg" }, panel.categoryButtons.Take(3).Select(b => b.bg.sprite.name));
+    }
+
+    [Fact]
+    public void EquippedCapeColoursTheCloakAndTheFigureDressesOn()
+    {
+        string prefs = Play.NewPrefs();
+        File.WriteAllText(prefs, "{\"equippedcape\":\"cape2\"}");
+        Play.Start(prefs, "wait 1", "press MainMenuPanel.ItemsClicked", "wait 2");
+
+        Dresser figure = Engine.Find<Dresser>().First(d => d.name == "Character");
+        Assert.Equal(0x1E / 255f, figure.cloak.cloakSprite.color.r);
+        Assert.Equal(Color.white.b, figure.cloak.lineRenderer.endColor.b);
+        Assert.True(figure.weaponTrail.activeSelf);
     }
 
     [Fact]
