@@ -13,6 +13,7 @@ public static partial class GameStart
     {
         Setup();
         Engine.Run(Console.In, true);
+        Engine.Send("OnApplicationQuit");
     }
 
     public static void Setup()

@@ -108,25 +108,31 @@ public class DuelTests
         return m;
     }
 
-    [Fact]
-    public void BothPlayersReadyStartTheCountdownAtTheRelaysTime()
+    // The opponent: a second client speaking the relay's protocol (values typed by their first letter),
+    // ready in that room; returns once the countdown has started.
+    static NetClient Opponent(int port, string room)
     {
-        var (relay, port) = StartRelay();
-        Play.Start(Play.NewPrefs(), "wait 1");
-        JoinRoom("pa", "duel");
-
-        // The opponent: a second client speaking the relay's protocol (values typed by their first letter).
         var peer = new NetClient(new NetPeerConfiguration("SF2-Relay"));
         peer.Start();
         peer.Connect("127.0.0.1", port);
         while ((NetConnectionStatus)Next(peer, NetIncomingMessageType.StatusChanged).ReadByte() != NetConnectionStatus.Connected) { }
-        foreach (string json in new[] { "{'op':'auth','user':'pb'}", "{'op':'join','room':'duel','max':2,'name':'Bo','props':{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}}" })
+        foreach (string json in new[] { "{'op':'auth','user':'pb'}", "{'op':'join','room':'" + room + "','max':2,'name':'Bo','props':{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}}" })
         {
             NetOutgoingMessage m = peer.CreateMessage();
             m.Write(json.Replace('\'', '"'));
             peer.SendMessage(m, NetDeliveryMethod.ReliableOrdered);
         }
         Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
+        return peer;
+    }
+
+    [Fact]
+    public void BothPlayersReadyStartTheCountdownAtTheRelaysTime()
+    {
+        var (relay, port) = StartRelay();
+        Play.Start(Play.NewPrefs(), "wait 1");
+        JoinRoom("pa", "duel");
+        NetClient peer = Opponent(port, "duel");
         JObject rpc;
         while ((string)(rpc = JObject.Parse(Next(peer, NetIncomingMessageType.Data).ReadString()))["op"] != "rpc") { }
         peer.Shutdown("bye");
@@ -139,6 +145,23 @@ public class DuelTests
         DuelHud hud = Play.Find<DuelHud>();
         Assert.Equal(new[] { "Bo", "1100" }, new[] { hud.names[1].text, hud.ratings[1].text });
         Assert.Equal(27.5f, MatchmakingManager.instance.players[1].mu);
+    }
+
+    [Fact]
+    public void QuittingMidDuelLeavesTheRoomAtOnce()
+    {
+        var (relay, port) = StartRelay();
+        Play.Start(Play.NewPrefs(), "wait 1");
+        JoinRoom("pa", "quit");
+        NetClient peer = Opponent(port, "quit");
+
+        // What GameStart.Main does when quit is typed or the input ends.
+        Engine.Send("OnApplicationQuit");
+        JObject message;
+        while ((string)(message = JObject.Parse(Next(peer, NetIncomingMessageType.Data).ReadString()))["op"] != "left") { }
+        peer.Shutdown("bye");
+        relay.Stop();
+        Assert.False(PhotonNetwork.connected);
     }
 
     [Fact]

@@ -71,6 +71,21 @@ public class SurvivalTests
     }
 
     [Fact]
+    public void PauseOpensTheSettingsWithTimeStoppedAndClosingThemResumes()
+    {
+        Match(TutorialsDone);
+        Play.Then("pause", "wait 1");
+        float time = Time.time;
+        Play.Then("wait 1");
+        Assert.True(SurvivalManager.instance.settingsPop.isOpen);
+        Assert.Equal(time, Time.time);
+
+        Play.Then("press SettingsMenu.Close", "wait 1");
+        Assert.False(SurvivalManager.instance.settingsPop.isOpen);
+        Assert.True(Time.time > time);
+    }
+
+    [Fact]
     public void StonesDoubleSoulsRaiseScoreAndMoveTheMatchAhead()
     {
         Match(TutorialsDone + ",\"updatedPackItem0\":1,\"updatedPackItem1\":1,\"updatedPackItem4\":1");

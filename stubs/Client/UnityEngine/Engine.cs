@@ -63,6 +63,12 @@ namespace UnityEngine
             return Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.awoken && b.enabled).ToList();
         }
 
+        /// <summary>Sends a message to every running script, as the engine does when the app is paused or quits.</summary>
+        public static void Send(string message, object value = null)
+        {
+            foreach (var b in Running()) if (!b.destroyed) b.Call(message, value);
+        }
+
         internal static void Awaken(Component c)
         {
             if (!(c is MonoBehaviour b) || b.awoken || b.destroyed) return;
@@ -259,6 +265,7 @@ namespace UnityEngine
                 switch (words[0])
                 {
                     case "quit": return false;
+                    case "pause": Send("OnApplicationPause", true); break;
                     case "wait": waitFrames = (int)Math.Round(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) / FrameTime); break;
                     case "tap": Tap(words); break;
                     case "show": Show(); break;
