@@ -415,7 +415,7 @@ public class DuelHud : MonoBehaviour {
         SetupManager.doubledSoulAmount = DuelManager.instance.soulsCollected;
         offerWallPanel.SetActive(true);
         videoPanel.SetActive(false);
-        ZaldatoAds.getInstance().showVideo(ZALDATOBannerSpace.DOUBLE_JADE);
+        AdManager.instance.ShowRewardedVideo();
     }
 
     /// <summary>

@@ -72,6 +72,6 @@ public class GameOverPopup : PopUp {
         // Souls gained are truncated to a whole number before being stored for doubling.
         SetupManager.doubledSoulAmount = (int)survivalManager.soulsGained;
         videoPanel.SetActive(false);
-        ZaldatoAds.getInstance().showVideo(ZALDATOBannerSpace.DOUBLE_SOULS);
+        AdManager.instance.ShowRewardedVideo();
     }
 }

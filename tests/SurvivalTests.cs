@@ -71,6 +71,21 @@ public class SurvivalTests
     }
 
     [Fact]
+    public void DoubleSoulButtonPaysTheRunsSoulsThroughTheRewardedVideo()
+    {
+        Match(TutorialsDone);
+        Kill(WaitForMarked());
+        for (int i = 0; i < 300 && !Play.Find<GameOverPopup>().isOpen; i++) Play.Then("wait 0.1");
+        int souls = PlayerPrefs.GetInt("souls"), gained = (int)SurvivalManager.instance.soulsGained;
+
+        Play.Then("press GameOverPopup.DoubleSoulButton");
+        Assert.True(GotRewardPopup.instance.isOpen);
+        Assert.Equal(gained.ToString(), GotRewardPopup.instance.amountText.text);
+        Assert.Equal(souls + 2 * gained, PlayerPrefs.GetInt("souls"));
+        Assert.Equal(0, SetupManager.doubledSoulAmount);
+    }
+
+    [Fact]
     public void PauseOpensTheSettingsWithTimeStoppedAndClosingThemResumes()
     {
         Match(TutorialsDone);
