@@ -48,6 +48,7 @@ public static partial class GameStart
         hud.playerShowcaseAnimations = hud.dressers.Select(d => d.anim).ToArray();
         hud.offerWallPanel = Obj("OfferWallPanel", end, false);
         hud.videoPanel = Obj("VideoPanel", end, false);
+        Add<Button>("DoubleJadeButton", hud.videoPanel.transform);
     }
 
     // The main menu's duel popups: the name to fight under, then the search for an opponent.

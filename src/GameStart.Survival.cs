@@ -33,6 +33,7 @@ public static partial class GameStart
         gameOver.offerWallPanel = Obj("OfferWallPanel", gameOver.transform, false);
         gameOver.reviewPanel = Obj("ReviewPanel", gameOver.transform, false);
         gameOver.videoPanel = Obj("VideoPanel", gameOver.transform, false);
+        Add<Button>("DoubleSoulButton", gameOver.videoPanel.transform);
         Label("LastScore", gameOver.transform, "0").gameObject.AddComponent<ScoreText>();
         Label("BestScore", gameOver.transform, "0").gameObject.AddComponent<BestScoreText>();
         survival.gameOverPopUp = gameOver;

@@ -82,7 +82,9 @@ public class SurvivalTests
         Assert.True(GotRewardPopup.instance.isOpen);
         Assert.Equal(gained.ToString(), GotRewardPopup.instance.amountText.text);
         Assert.Equal(souls + 2 * gained, PlayerPrefs.GetInt("souls"));
-        Assert.Equal(0, SetupManager.doubledSoulAmount);
+
+        Play.Then("press GameOverPopup.DoubleSoulButton");
+        Assert.Equal(souls + 2 * gained, PlayerPrefs.GetInt("souls"));
     }
 
     [Fact]

@@ -312,6 +312,9 @@ namespace UnityEngine
         static void Press(string spec, string arg)
         {
             var (c, name) = Target(spec);
+            // A button of the scene named after the method is pressed only while it is shown.
+            var buttons = Hierarchy().Where(g => g.name == name && g.GetComponent<UI.Button>() != null).ToList();
+            if (buttons.Count > 0 && !buttons.Any(g => g.activeInHierarchy)) { Console.WriteLine(spec + ": not shown"); return; }
             var method = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == name)
                 .OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).First();
             var parameters = method.GetParameters();
