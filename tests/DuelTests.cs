@@ -163,6 +163,24 @@ public class DuelTests
     }
 
     [Fact]
+    public void QuittingMidDuelLeavesTheRoomAtOnce()
+    {
+        var (relay, _, port) = StartRelay();
+        Play.Start(Play.NewPrefs(), "wait 1");
+        JoinRoom("pa", "quit");
+        NetClient peer = Opponent(port, "quit", "{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}");
+        Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
+
+        // What GameStart.Main does when quit is typed or the input ends.
+        Engine.Send("OnApplicationQuit");
+        JObject message;
+        while ((string)(message = JObject.Parse(Next(peer, NetIncomingMessageType.Data).ReadString()))["op"] != "left") { }
+        peer.Shutdown("bye");
+        relay.Stop();
+        Assert.False(PhotonNetwork.connected);
+    }
+
+    [Fact]
     public void EndScreenRatesTheScoresAndGrantsJade()
     {
         Play.Start(Play.NewPrefs(), "wait 1");

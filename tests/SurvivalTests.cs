@@ -71,6 +71,38 @@ public class SurvivalTests
     }
 
     [Fact]
+    public void DoubleSoulButtonPaysTheRunsSoulsThroughTheRewardedVideo()
+    {
+        Match(TutorialsDone);
+        Kill(WaitForMarked());
+        for (int i = 0; i < 300 && !Play.Find<GameOverPopup>().isOpen; i++) Play.Then("wait 0.1");
+        int souls = PlayerPrefs.GetInt("souls"), gained = (int)SurvivalManager.instance.soulsGained;
+
+        Play.Then("press GameOverPopup.DoubleSoulButton");
+        Assert.True(GotRewardPopup.instance.isOpen);
+        Assert.Equal(gained.ToString(), GotRewardPopup.instance.amountText.text);
+        Assert.Equal(souls + 2 * gained, PlayerPrefs.GetInt("souls"));
+
+        Play.Then("press GameOverPopup.DoubleSoulButton");
+        Assert.Equal(souls + 2 * gained, PlayerPrefs.GetInt("souls"));
+    }
+
+    [Fact]
+    public void PauseOpensTheSettingsWithTimeStoppedAndClosingThemResumes()
+    {
+        Match(TutorialsDone);
+        Play.Then("pause", "wait 1");
+        float time = Time.time;
+        Play.Then("wait 1");
+        Assert.True(SurvivalManager.instance.settingsPop.isOpen);
+        Assert.Equal(time, Time.time);
+
+        Play.Then("press SettingsMenu.Close", "wait 1");
+        Assert.False(SurvivalManager.instance.settingsPop.isOpen);
+        Assert.True(Time.time > time);
+    }
+
+    [Fact]
     public void StonesDoubleSoulsRaiseScoreAndMoveTheMatchAhead()
     {
         Match(TutorialsDone + ",\"updatedPackItem0\":1,\"updatedPackItem1\":1,\"updatedPackItem4\":1");

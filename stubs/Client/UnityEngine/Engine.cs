@@ -63,6 +63,12 @@ namespace UnityEngine
             return Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.awoken && b.enabled).ToList();
         }
 
+        /// <summary>Sends a message to every running script, as the engine does when the app is paused or quits.</summary>
+        public static void Send(string message, object value = null)
+        {
+            foreach (var b in Running()) if (!b.destroyed) b.Call(message, value);
+        }
+
         internal static void Awaken(Component c)
         {
             if (!(c is MonoBehaviour b) || b.awoken || b.destroyed) return;
@@ -259,6 +265,7 @@ namespace UnityEngine
                 switch (words[0])
                 {
                     case "quit": return false;
+                    case "pause": Send("OnApplicationPause", true); break;
                     case "wait": waitFrames = (int)Math.Round(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) / FrameTime); break;
                     case "tap": Tap(words); break;
                     case "show": Show(); break;
@@ -305,6 +312,9 @@ namespace UnityEngine
         static void Press(string spec, string arg)
         {
             var (c, name) = Target(spec);
+            // A button of the scene named after the method is pressed only while it is shown.
+            var buttons = Hierarchy().Where(g => g.name == name && g.GetComponent<UI.Button>() != null).ToList();
+            if (buttons.Count > 0 && !buttons.Any(g => g.activeInHierarchy)) { Console.WriteLine(spec + ": not shown"); return; }
             var method = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == name)
                 .OrderBy(m => m.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1).First();
             var parameters = method.GetParameters();
