@@ -83,6 +83,25 @@ public class DuelTests
         return peer;
     }
 
+    // This game signed in as user in that room against a ready opponent with those properties, once the countdown has started.
+    static (Relay, Backend, NetClient) Countdown(string user, string room, string props)
+    {
+        var (relay, backend, port) = StartRelay();
+        Play.Start(Play.NewPrefs(), "wait 1");
+        JoinRoom(user, room);
+        NetClient peer = Opponent(port, room, props);
+        Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
+        return (relay, backend, peer);
+    }
+
+    // The peer's next relay message with that op.
+    static JObject NextOp(NetClient peer, string op)
+    {
+        JObject m;
+        while ((string)(m = JObject.Parse(Next(peer, NetIncomingMessageType.Data).ReadString()))["op"] != op) { }
+        return m;
+    }
+
     [Fact]
     public void DuelSearchPairsWithASecondSearcherAndLoadsTheDuel()
     {
@@ -119,13 +138,8 @@ public class DuelTests
     [Fact]
     public void BothPlayersReadyStartTheCountdownAtTheRelaysTime()
     {
-        var (relay, _, port) = StartRelay();
-        Play.Start(Play.NewPrefs(), "wait 1");
-        JoinRoom("pa", "duel");
-        NetClient peer = Opponent(port, "duel", "{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}");
-        Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
-        JObject rpc;
-        while ((string)(rpc = JObject.Parse(Next(peer, NetIncomingMessageType.Data).ReadString()))["op"] != "rpc") { }
+        var (relay, _, peer) = Countdown("pa", "duel", "{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}");
+        JObject rpc = NextOp(peer, "rpc");
         peer.Shutdown("bye");
         relay.Stop();
         PhotonNetwork.Disconnect();
@@ -141,11 +155,7 @@ public class DuelTests
     [Fact]
     public void DuelGameOverRatesBothPlayersForTheNextAuthentication()
     {
-        var (relay, backend, port) = StartRelay();
-        Play.Start(Play.NewPrefs(), "wait 1");
-        JoinRoom("ana", "duel");
-        NetClient peer = Opponent(port, "duel", "{'isTeam1':'b0','isReady':'b1','rating':'i1000','mu':'f25','sigma':'f8.333','mastery':'i0'}");
-        Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
+        var (relay, backend, peer) = Countdown("ana", "duel", "{'isTeam1':'b0','isReady':'b1','rating':'i1000','mu':'f25','sigma':'f8.333','mastery':'i0'}");
         MatchmakingManager.instance.players[0].score = 2;
         MatchmakingManager.instance.players[1].score = 1;
         DuelManager.instance.ChangeState(DuelManager.State.GameOver);
@@ -165,16 +175,11 @@ public class DuelTests
     [Fact]
     public void QuittingMidDuelLeavesTheRoomAtOnce()
     {
-        var (relay, _, port) = StartRelay();
-        Play.Start(Play.NewPrefs(), "wait 1");
-        JoinRoom("pa", "quit");
-        NetClient peer = Opponent(port, "quit", "{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}");
-        Until(() => DuelManager.instance != null && DuelManager.instance.currentState == DuelManager.State.Countdown);
+        var (relay, _, peer) = Countdown("pa", "quit", "{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}");
 
         // What GameStart.Main does when quit is typed or the input ends.
         Engine.Send("OnApplicationQuit");
-        JObject message;
-        while ((string)(message = JObject.Parse(Next(peer, NetIncomingMessageType.Data).ReadString()))["op"] != "left") { }
+        NextOp(peer, "left");
         peer.Shutdown("bye");
         relay.Stop();
         Assert.False(PhotonNetwork.connected);

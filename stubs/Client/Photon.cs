@@ -362,9 +362,5 @@ public static class PhotonNetwork
             }
     }
 
-    static void Callback(string name, object value = null)
-    {
-        foreach (var b in Engine.Running())
-            if (!b.destroyed) b.Call(name, value);
-    }
+    static void Callback(string name, object value = null) { Engine.Send(name, value); }
 }
