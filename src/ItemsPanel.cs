@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>
 /// The items screen: lists the items of the chosen category and marks that category's button; shows the picked item
@@ -64,7 +63,7 @@ public class ItemsPanel : MonoBehaviour
         {
             price = Translator.TranslateText("upgrade") + " " + SetupManager.GetLinearWeaponUpgradeSoulPrice(item.tier, item.level) + " " + Translator.TranslateText("souls");
         }
-        string state = item.purchaseState == 0 ? "notOwned" : (ObscuredString)item.id == itemCategory.equippedItemId ? "equipped" : "owned";
+        string state = item.purchaseState == 0 ? "notOwned" : item == itemCategory.equippedItem ? "equipped" : "owned";
         itemText.text = string.Format("{0}\n{1} {2}/{3}\n{4}\n{5}", Translator.TranslateText(item.id + "Name"), Translator.TranslateText("level"),
             (int)item.level, item.maxLevel, price, Translator.TranslateText(state));
 
