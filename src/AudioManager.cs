@@ -285,11 +285,11 @@ public class AudioManager : MonoBehaviour {
     public void endSlow()
     {
         isSlowOn = false;
+        // Clearing loop before Stop leaves effect2Source ready for non-looping use.
+        effect2Source.loop = false;
+        effect2Source.Stop();
         if (soundOn)
         {
-            // Clearing loop before Stop leaves effect2Source ready for non-looping use.
-            effect2Source.loop = false;
-            effect2Source.Stop();
             effect1Source.clip = slowEnd;
             effect1Source.Play();
         }

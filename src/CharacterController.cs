@@ -322,6 +322,7 @@ public class CharacterController : MonoBehaviour
         }
         else
         {
+            willHit = false;
             ChangeState(States.Recovering);
             targetNpc.Hit();
         }
@@ -401,6 +402,7 @@ public class CharacterController : MonoBehaviour
         if(!hatOn || Random.Range(0, 100) > hatBlockChance)
         {
             anim.state.TimeScale = 1;
+            CancelInvoke("EndSlowTime");
             EndSlowTime();
             Time.timeScale = 1;
 
@@ -430,11 +432,11 @@ public class CharacterController : MonoBehaviour
         else
         {
             
-            if (npc.isBlinker)
+            if (npc != null && npc.isBlinker)
             {
                 anim.state.SetAnimation(0, ComboManager.instance.GetGotHitString(true, 1), false);
             }
-            else if (npc.isBrute)
+            else if (npc != null && npc.isBrute)
             {
                 anim.state.SetAnimation(0, ComboManager.instance.GetGotHitString(true, 2), false);
             }
@@ -508,7 +510,8 @@ public class CharacterController : MonoBehaviour
     {
         blockState = true;
         blockEffect.SetActive(false);
-        npc.CancelInvoke();
+        if (npc != null)
+            npc.CancelInvoke();
         blockedNpc = npc;
         NpcManager.instance.StopAllNpcs();
         AudioManager.instance.playBlock();
@@ -574,7 +577,8 @@ public class CharacterController : MonoBehaviour
             {
                 blockEffect.SetActive(true);
                 cameraShaker.ShakeUsingPreset(0);
-                blockedNpc.LightningStruct(true);
+                if (blockedNpc != null)
+                    blockedNpc.LightningStruct(true);
                 AudioManager.instance.playLightning();
                 dresser.DropHat();
 

@@ -84,7 +84,7 @@ public class Dresser : MonoBehaviour {
                     }
                     break;
                 case "cloak":
-                    ToggleCloak(true, SetupManager.data.itemCategories[0].itemsByName[itemId]);
+                    ToggleCloak(true, SetupManager.data.itemCategories[3].itemsByName[itemId]);
                     break;
                 default:
                     int parsedLevel = level;

@@ -153,6 +153,9 @@ public class DuelHud : MonoBehaviour {
             PhotonNetwork.Disconnect();
             SceneLoader.instance.LoadScene(0);
         }
+        else {
+            exiting = false;
+        }
     }
     public void ChangeState(DuelManager.State newState) {
         switch(newState) {

@@ -267,7 +267,9 @@ public class DuelManager : MonoBehaviour {
         PhotonNetwork.Disconnect();
     }
 
-    protected void OnApplicationPause() {
+    protected void OnApplicationPause(bool paused) {
+        if (!paused)
+            return;
         PhotonNetwork.Disconnect();
         SceneLoader.instance.LoadScene(0);
     }

@@ -93,7 +93,7 @@ public class EconomyManager : MonoBehaviour
     {
         for (int i = SetupManager.data.achievementCategories[1].achievements.Count - 1; i >= 0; i--)
         {
-            if (SetupManager.data.achievementCategories[1].achievements[i].amount < souls)
+            if (SetupManager.data.achievementCategories[1].achievements[i].amount <= souls)
             {
                 SetupManager.data.achievementCategories[1].achievements[i].Complete();
                 break;

@@ -47,14 +47,14 @@ public class FadeManager : MonoBehaviour
         switch(state)
         {
             case States.FadingIn:
-                sr.color = new Color(sr.color.r, sr.color.g, sr.color.b, sr.color.a+Time.deltaTime/(duration * maxAlpha));
+                sr.color = new Color(sr.color.r, sr.color.g, sr.color.b, sr.color.a+Time.deltaTime*maxAlpha/duration);
                 if(sr.color.a >= maxAlpha)
                 {
                     state = States.FadedIn;
                 }
                 break;
             case States.FadingOut:
-                sr.color = new Color(sr.color.r, sr.color.g, sr.color.b, sr.color.a-Time.deltaTime/(duration * maxAlpha));
+                sr.color = new Color(sr.color.r, sr.color.g, sr.color.b, sr.color.a-Time.deltaTime*maxAlpha/duration);
                 if (sr.color.a <= 0)
                 {
                     state = States.FadedOut;

@@ -130,6 +130,8 @@ public class LeaderboardsPanel : MonoBehaviour
 
     void OnLoadComplete(string data)
     {       
+        playerItem = null;
+        gridObject.transform.localPosition = new Vector3(0, yRef, 0);
         LeaderboardData[] leaderboardData = JsonConvert.DeserializeObject<LeaderboardData[]>(data);
         int index = 0;
         int playerRank = 0;

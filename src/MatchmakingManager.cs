@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Analytics;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -168,9 +169,12 @@ public class MatchmakingManager : Photon.PunBehaviour {
 				Connect();
 			} else {
 				server.Disconnect("bye");
-				SearchForGames();
+				ChangeStatus(status.ConnectingMatchmakingServer);
+				priority=0;
+				Connect();
 			}
 		}else if (PhotonNetwork.connected) {
+			ChangeStatus (status.ConnectingPhotonLobby);
 			PhotonNetwork.JoinLobby (TypedLobby.Default);
 		} else {
 			ChangeStatus (status.ConnectingPhotonLobby);
@@ -197,13 +201,13 @@ public class MatchmakingManager : Photon.PunBehaviour {
     {
 		PhotonNetwork.player.name = data ["name"].ToString();
 
-		SetupManager.rating = (int)(1000 + (float.Parse(((string)data ["mu"]))-float.Parse (((string)data ["sigma"])) * 3f) * 40f);
+		SetupManager.rating = (int)(1000 + (float.Parse(((string)data ["mu"]), CultureInfo.InvariantCulture)-float.Parse (((string)data ["sigma"]), CultureInfo.InvariantCulture) * 3f) * 40f);
 		SetupManager.SaveRating ();
-		players [0] = new DuelPlayer (PhotonNetwork.player.name, SetupManager.rating, float.Parse(((string)data ["mu"])),float.Parse((string)data ["sigma"]), null);
+		players [0] = new DuelPlayer (PhotonNetwork.player.name, SetupManager.rating, float.Parse(((string)data ["mu"]), CultureInfo.InvariantCulture),float.Parse((string)data ["sigma"], CultureInfo.InvariantCulture), null);
 		
 		ExitGames.Client.Photon.Hashtable water = new ExitGames.Client.Photon.Hashtable ();
-		water.Add ("mu", float.Parse(((string)data ["mu"])));
-		water.Add ("sigma", float.Parse (((string)data ["sigma"])));
+		water.Add ("mu", float.Parse(((string)data ["mu"]), CultureInfo.InvariantCulture));
+		water.Add ("sigma", float.Parse (((string)data ["sigma"]), CultureInfo.InvariantCulture));
 		water.Add ("rating", (int)SetupManager.rating);
 		water.Add ("mastery", (int)SetupManager.mastery);
 		water.Add ("multiplier", 0f);

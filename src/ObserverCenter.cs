@@ -36,7 +36,8 @@ public class ObserverCenter : MonoBehaviour
         {
             try
             {
-                foreach (Notification a in notifications)
+                int delivered = notifications.Count;
+                foreach (Notification a in notifications.GetRange(0, delivered))
                 {
                     if (a.Receiver != null)
                     {
@@ -45,7 +46,7 @@ public class ObserverCenter : MonoBehaviour
 
 
                 }
-                notifications.Clear();
+                notifications.RemoveRange(0, delivered);
             }
             finally
             {

@@ -20,14 +20,20 @@ public class PopUp : MonoBehaviour {
         canvasGroup.interactable = true;
         isOpen = true;
         if (audioSource != null)
+        {
             audioSource.clip = openClip;
+            audioSource.Play();
+        }
     }
 
 
     public virtual void Close()
     {
         if (audioSource != null)
+        {
 			audioSource.clip = closeClip;
+			audioSource.Play();
+        }
 		isOpen = false;
     }
     public virtual void CloseWithoutSound()

@@ -301,7 +301,7 @@ public class SetupManager : MonoBehaviour
         {
             int index = GetLockedTier();
             SetupManager.data.itemCategories[categoryIndex].categoryTierLocks[subCategory, index] = false;
-            ObscuredPrefs.SetBool("categoryTierLock" + subCategory + "-" + index, false);
+            ObscuredPrefs.SetBool("categoryTierLock" + categoryId + subCategory + "-" + index, false);
         }
 
         public int GetLockedTier()
@@ -749,7 +749,7 @@ public class SetupManager : MonoBehaviour
             {
                 for (int k = 1; k < category.numberOfTiers; k++)
                 {
-                    category.categoryTierLocks[j, k] = ObscuredPrefs.GetBool("categoryTierLock" + j + "-" + k, true);
+                    category.categoryTierLocks[j, k] = ObscuredPrefs.GetBool("categoryTierLock" + category.id + j + "-" + k, true);
                 }
             }
 
@@ -824,7 +824,8 @@ public class SetupManager : MonoBehaviour
             {
                 data.achievementCategories[6].achievements[1].Complete();
             }
-            else if (consecutiveDuelLosses >= 3)
+
+            if (consecutiveDuelLosses >= 3)
             {
                 data.achievementCategories[6].achievements[6].Complete();
             }
@@ -921,7 +922,7 @@ public class SetupManager : MonoBehaviour
         Item shield = data.itemCategories[2].equippedItem;
         int chance = 5 + shield.GetStat(0);
 
-        if (UnityEngine.Random.Range(0, 100) <= chance)
+        if (UnityEngine.Random.Range(0, 100) < chance)
         {
             return true;
         }

@@ -21,6 +21,8 @@ public class WeaponEffectAssigner : MonoBehaviour {
 	public void AssignEffect(int effectId) {
 		renderer.sharedMaterial = materials[effectId];
 		shinyEffect.enabled = false;
+		shinyEffect2.enabled = false;
+		lightningEffect.enabled = false;
 		switch(effectId) {
 		case 1:
 			shinyEffect.renderer = renderer;

@@ -102,6 +102,8 @@ public class BackendTests : IDisposable
         Assert.Equal(Translator.TranslateText("youAreAtTopPercentage") + 12, list.yourPercantageText.text);
         list.SetPercentage(100, 12, true, false);
         Assert.Equal(2, list.index);
+        list.SetPercentage(100, 90, true, false);
+        Assert.Equal(-1, list.index);
         list.SetPercentage(100, 40, false, false);
         Assert.Equal(Translator.TranslateText("youHaventPlayedDuel"), list.yourPercantageText.text);
     }

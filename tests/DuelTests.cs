@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -162,8 +163,15 @@ public class DuelTests
         Until(() => backend.Players["ana"].Mu != 25);
         PhotonNetwork.Disconnect();
         Play.Start(Play.NewPrefs(), "wait 1");
-        PhotonNetwork.ConnectUsingSettings("1.0");
-        Until(() => PhotonNetwork.connected);
+        // On a device whose locale writes decimals with a comma.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            PhotonNetwork.ConnectUsingSettings("1.0");
+            Until(() => PhotonNetwork.connected);
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
         peer.Shutdown("bye");
         relay.Stop();
         PhotonNetwork.Disconnect();
@@ -173,9 +181,15 @@ public class DuelTests
     }
 
     [Fact]
-    public void QuittingMidDuelLeavesTheRoomAtOnce()
+    public void NotPausedKeepsTheDuelAndQuittingMidDuelLeavesTheRoomAtOnce()
     {
         var (relay, _, peer) = Countdown("pa", "quit", "{'isTeam1':'b0','isReady':'b1','rating':'i1100','mu':'f27.5','sigma':'f7','mastery':'i0'}");
+
+        // What the engine sends a starting or resumed component.
+        DuelManager.instance.SendMessage("OnApplicationPause", false, SendMessageOptions.DontRequireReceiver);
+        Play.Then("wait 0.5");
+        Assert.True(PhotonNetwork.connected);
+        Assert.Equal(4, Engine.sceneIndex);
 
         // What GameStart.Main does when quit is typed or the input ends.
         Engine.Send("OnApplicationQuit");

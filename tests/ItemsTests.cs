@@ -61,13 +61,24 @@ public class ItemsTests
     }
 
     [Fact]
-    public void UpgradeToMaxLevelUnlocksTheNextTierOfTheSubCategory()
+    public void UpgradeToMaxLevelUnlocksTheNextTierOfTheSubCategoryOnly()
     {
-        ItemsPanel panel = Items("\"souls\":60000,\"itemPurchaseStateweapondagger1\":1,\"itemLevelweapondagger1\":5", "press ItemsPanel.SelectItem 2", "press ItemsPanel.Upgrade");
+        ItemsPanel panel = Items("\"souls\":60000,\"itemPurchaseStateweapondagger1\":1,\"itemLevelweaponfist1\":5", "press ItemsPanel.SelectItem 0", "press ItemsPanel.Upgrade", "press ItemsPanel.Equip");
 
-        Assert.Equal(6, (int)SetupManager.items["dagger1"].level);
-        Assert.False(SetupManager.data.itemCategories[0].categoryTierLocks[1, 1]);
-        Assert.True(SetupManager.data.itemCategories[0].categoryTierLocks[1, 2]);
+        Assert.Equal(6, (int)SetupManager.items["fist1"].level);
+        Assert.False(SetupManager.data.itemCategories[0].categoryTierLocks[0, 1]);
+        Assert.True(SetupManager.data.itemCategories[0].categoryTierLocks[0, 2]);
         Assert.False(panel.tierButtons[1].lockObj.activeSelf);
+
+        // A top-level weapon has the lightning effect, and only it; a level 1 weapon has the shine alone.
+        WeaponEffectAssigner effects = panel.showcase.weaponEffectAssigner;
+        Assert.True(effects.lightningEffect.enabled && !effects.shinyEffect.enabled && !effects.shinyEffect2.enabled);
+        Play.Then("press ItemsPanel.SelectItem 2", "press ItemsPanel.Equip");
+        Assert.True(effects.shinyEffect.enabled && !effects.lightningEffect.enabled && !effects.shinyEffect2.enabled);
+
+        // The next run reads the weapon's unlock back, and no other category's tier.
+        Play.Start(System.Environment.GetEnvironmentVariable("PLAYER_PREFS"), "wait 1");
+        Assert.False(SetupManager.data.itemCategories[0].categoryTierLocks[0, 1]);
+        Assert.True(SetupManager.data.itemCategories[1].categoryTierLocks[0, 1]);
     }
 }

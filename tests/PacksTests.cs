@@ -126,19 +126,19 @@ public class PacksTests
     }
 
     [Fact]
-    public void SpendingIsRefusedWhenShortAndSoulAchievementsCompleteTheHighestBelow()
+    public void SpendingIsRefusedWhenShortAndSoulAchievementsCompleteTheHighestReached()
     {
         Play.Start(Play.NewPrefs(), "wait 1");
         EconomyManager economy = EconomyManager.GetInstance();
         economy.jades = 100;
-        economy.souls = 50100;
+        economy.souls = 50098;
         Assert.False(economy.TryBuyWithJade(101));
         Assert.True(economy.TryBuyWithJade(100));
         Assert.Equal(0, Jades);
 
-        Assert.False(economy.TryBuyWithSoul(50101));
+        Assert.False(economy.TryBuyWithSoul(50099));
         Assert.True(economy.TryBuyWithSoul(100));
-        Assert.Equal(50000, (int)economy.souls);
+        Assert.Equal(49998, (int)economy.souls);
         Assert.Equal(new[] { false, true, false, false, false }, SetupManager.data.achievementCategories[1].achievements.Select(a => a.achieved));
         Assert.True(AchievementManager.instance.popup.isOpen);
 

@@ -88,6 +88,49 @@ public class SurvivalTests
     }
 
     [Fact]
+    public void HatBlocksAHitWithoutAttackerAndTheBlockFadeTakesItsDuration()
+    {
+        Match(TutorialsDone);
+        CharacterController player = CharacterController.player;
+        player.hatBlockChance = 100;
+        player.GotHit(1);
+        Assert.True(player.blockState);
+        Assert.NotEqual(CharacterController.States.Dead, player.state);
+
+        // The block event (0.4 s) fades out and gives the input back.
+        Play.Then("wait 0.8");
+        Assert.True(InputManager.instance.gameObject.activeSelf);
+
+        // Once faded out, a fade in to half takes the second asked for.
+        Play.Then("wait 2");
+        FadeManager fade = FadeManager.GetInstance();
+        fade.FadeIn(1, 0.5f);
+        Play.Then("wait 0.5");
+        Assert.InRange(fade.sr.color.a, 0.15f, 0.35f);
+    }
+
+    // Posts Second while First is being delivered.
+    class Reposter : MonoBehaviour
+    {
+        public int received;
+        void OnFirst(int value) { received++; ObserverCenter.GetInstance().PostMessage("Second", value); }
+        void OnSecond(int value) { received += 10; }
+    }
+
+    [Fact]
+    public void ANotificationPostedWhileDeliveringArrivesOnceInTheNextFrame()
+    {
+        Play.Start(Play.NewPrefs(), "wait 0.1");
+        GameObject receiver = new GameObject("Receiver");
+        Reposter reposter = receiver.AddComponent<Reposter>();
+        ObserverCenter.GetInstance().AddObserver("First", "OnFirst", receiver);
+        ObserverCenter.GetInstance().AddObserver("Second", "OnSecond", receiver);
+        ObserverCenter.GetInstance().PostMessage("First", 1);
+        Play.Then("wait 0.5");
+        Assert.Equal(11, reposter.received);
+    }
+
+    [Fact]
     public void PauseOpensTheSettingsWithTimeStoppedAndClosingThemResumes()
     {
         Match(TutorialsDone);
@@ -179,9 +222,9 @@ public class SurvivalTests
         SetupManager.PressedReviewButton();
         Assert.DoesNotContain(true, Enumerable.Range(0, 20).Select(i => SetupManager.CheckReviewRewardWin()));
 
-        // Bracelet 0 gives a chance of 5, so 0..5 of 0..99 win: about 6 in 100.
+        // Bracelet 0 gives a chance of 5, so 0..4 of 0..99 win: 5 in 100.
         int wins = Enumerable.Range(0, 4000).Count(i => SetupManager.DidWinReward());
-        Assert.InRange(wins, 160, 320);
+        Assert.InRange(wins, 140, 260);
     }
 
     [Fact]
