@@ -122,10 +122,10 @@ public class AudioManager : MonoBehaviour {
     {
         if(soundOn)
         {
-            SetupManager.Item itemIndex = SetupManager.items[SetupManager.data.itemCategories[0].equippedItemId];
+            SetupManager.Item item = SetupManager.items[SetupManager.data.itemCategories[0].equippedItemId];
 
-            int subCat = itemIndex.subCategory;
-            bool isfirst = (itemIndex.id == "fist1")? true:false;
+            int subCat = item.subCategory;
+            bool isFist = item.id == "fist1";
 
             // Weapon subCategory picks the clips: 0 is claw, unless the item id is "fist1", which
             // uses unarmed. 1 is dagger, 2 sword, 3 axe, 4 polearm. Any other value falls back to
@@ -134,7 +134,7 @@ public class AudioManager : MonoBehaviour {
             switch (subCat)
             {
                 case 0:
-                    if (!isfirst)
+                    if (!isFist)
                         audioClips = clawHitClips;
                     break;
                 case 1:

@@ -93,12 +93,12 @@ public class ComboManager : MonoBehaviour {
     {
 
     }
-    public string GetGotHitString(bool isPlayer = false, int ty = 0)
+    public string GetGotHitString(bool isPlayer = false, int attackerType = 0)
     {
         int type = 0;
         if (isPlayer)
         {
-            if(ty == 0)
+            if(attackerType == 0)
             {
                 if (currentHitIndex == 1)
                 {
@@ -117,7 +117,7 @@ public class ComboManager : MonoBehaviour {
                     type = 2;
                 }
             }
-            else if(ty == 1)
+            else if(attackerType == 1)
             {
                 type = 2;
             }
@@ -138,9 +138,9 @@ public class ComboManager : MonoBehaviour {
         }
 
         remainingChoices.Remove(lastGotHitIndex[type]);
-        int index2 = remainingChoices[UnityEngine.Random.Range(0, remainingChoices.Count)];
-        lastGotHitIndex[type] = index2;
-        return "GotHit" + GetGotHitTypeString(type) + index2;
+        int gotHitIndex = remainingChoices[UnityEngine.Random.Range(0, remainingChoices.Count)];
+        lastGotHitIndex[type] = gotHitIndex;
+        return "GotHit" + GetGotHitTypeString(type) + gotHitIndex;
     }
 
     public int GetMovementType()

@@ -192,17 +192,17 @@ public class DuelHud : MonoBehaviour {
     /// Only jade[0] is actually granted.
     /// </summary>
     public void ShowScores() {
-        int player1 = MatchmakingManager.instance.players[0].score;
-        int player2 = MatchmakingManager.instance.players[1].score;
+        int localScore = MatchmakingManager.instance.players[0].score;
+        int opponentScore = MatchmakingManager.instance.players[1].score;
         
         int[] jade = new int[2];
-        if (player1 == player2) {
+        if (localScore == opponentScore) {
             endGameWinOrLose.text = Translator.TranslateText("draw");
             jade[0] = 2;
             jade[1] = 2;
             rankContainerImage.sprite = rankContainerDraw;
         }
-        else if(player1 > player2) {
+        else if(localScore > opponentScore) {
             endGameWinOrLose.text = Translator.TranslateText("youWin");
             playerScoreContainerImages[0].sprite = scoreContainerWin;
             playerScoreContainerImages[1].sprite = scoreContainerLose;
@@ -224,8 +224,8 @@ public class DuelHud : MonoBehaviour {
         endGameJade[0].text = jade[0].ToString();
         endGameJade[1].text = jade[1].ToString();
 
-        endGameScore[0].text = player1.ToString();
-        endGameScore[1].text = player2.ToString();
+        endGameScore[0].text = localScore.ToString();
+        endGameScore[1].text = opponentScore.ToString();
 
         endGameName[0].text = MatchmakingManager.instance.players[0].name;
         endGameName[1].text = MatchmakingManager.instance.players[1].name;
@@ -252,8 +252,8 @@ public class DuelHud : MonoBehaviour {
         dressers[1].UndressAll();
         dressers[0].DressAll();
         // The local equipped item in category 5 is used directly as the victory animation name.
-        string party1Discipline = (string)SetupManager.data.itemCategories[5].equippedItemId;      
-        string party2Discipline = string.Empty;
+        string localVictoryPose = (string)SetupManager.data.itemCategories[5].equippedItemId;      
+        string opponentVictoryPose = string.Empty;
 
         // The opponent's table must hold an int under "weaponLevel"; the cast throws otherwise.
         int weaponLevel = (int)MatchmakingManager.instance.players[1].hashTable["weaponLevel"];
@@ -270,7 +270,7 @@ public class DuelHud : MonoBehaviour {
                     dressers[1].ToggleSkin(true, SetupManager.items[(string)item.Value]);
                     break;
                 case "victoryPose":
-                    party2Discipline = SetupManager.items[(string)item.Value].id;
+                    opponentVictoryPose = SetupManager.items[(string)item.Value].id;
                     break;
                 case "weaponLevel":
                     break;
@@ -305,16 +305,16 @@ public class DuelHud : MonoBehaviour {
         //** DUEL WON LOST SETUP **/
         if(MatchmakingManager.instance.players[0].score > MatchmakingManager.instance.players[1].score) {
             //You won
-            StartCoroutine(PlayVictoryPose(0, party1Discipline));
-            if (party1Discipline == "VictoryPose5") {
+            StartCoroutine(PlayVictoryPose(0, localVictoryPose));
+            if (localVictoryPose == "VictoryPose5") {
                 loserAnimId = "DefeatPose1";
             }
             StartCoroutine(PlayVictoryPose(1, loserAnimId));
         }
         else if(MatchmakingManager.instance.players[0].score < MatchmakingManager.instance.players[1].score) {
             //You lose
-            StartCoroutine(PlayVictoryPose(1, party2Discipline));
-            if (party2Discipline == "VictoryPose5") {
+            StartCoroutine(PlayVictoryPose(1, opponentVictoryPose));
+            if (opponentVictoryPose == "VictoryPose5") {
                 loserAnimId = "DefeatPose1";
             }
             StartCoroutine(PlayVictoryPose(0, loserAnimId));

@@ -242,7 +242,7 @@ public class DuelManager : MonoBehaviour {
 
     private void SetOpponentData() {
 
-        DuelPlayer dp = new DuelPlayer(
+        DuelPlayer opponent = new DuelPlayer(
             PhotonNetwork.otherPlayers[0].name,
             (int)PhotonNetwork.otherPlayers[0].customProperties["rating"],
             (float)PhotonNetwork.otherPlayers[0].customProperties["mu"],
@@ -250,13 +250,13 @@ public class DuelManager : MonoBehaviour {
             PhotonNetwork.otherPlayers[0].customProperties);
 
         try {
-            int tempOpponentMaster = (int)PhotonNetwork.otherPlayers[0].customProperties["mastery"];
-            if (tempOpponentMaster > (int)SetupManager.mastery) {
-                NpcManager.instance.SetDifficulty(tempOpponentMaster);
+            int opponentMastery = (int)PhotonNetwork.otherPlayers[0].customProperties["mastery"];
+            if (opponentMastery > (int)SetupManager.mastery) {
+                NpcManager.instance.SetDifficulty(opponentMastery);
             }
         }
         catch { }
-        MatchmakingManager.instance.players[1] = dp;
+        MatchmakingManager.instance.players[1] = opponent;
     }
 
     public void Disconnect() {

@@ -93,22 +93,22 @@ public class HttpManager : MonoBehaviour
     public void SendNewScore(int score)
     {
         string url = string.Format(PhpFileList.dailyScorePostUrl, SetupManager.socialId, score, SetupManager.mastery, SetupManager.GetItemsJsonString());
-        StartCoroutine(MakeHTTPGET(url, Test));
+        StartCoroutine(MakeHTTPGET(url, IgnoreResponse));
     }
 
     public void SendDuelWin()
     {
         string url = string.Format(PhpFileList.duelWinPostUrl, SetupManager.socialId, SetupManager.mastery, SetupManager.GetItemsJsonString());
-        StartCoroutine(MakeHTTPGET(url, Test));
+        StartCoroutine(MakeHTTPGET(url, IgnoreResponse));
     }
 
     public void Authenticate()
     {
         string url = string.Format(PhpFileList.authenticationUrl, SetupManager.socialId, UnityEngine.Social.localUser.userName);
-        StartCoroutine(MakeHTTPGET(url, Test));
+        StartCoroutine(MakeHTTPGET(url, IgnoreResponse));
     }
 
-    public void Test(string testr)
+    public void IgnoreResponse(string response)
     {
 
     }

@@ -13,8 +13,8 @@ public class LayerObject : MonoBehaviour {
 
     // Update is called once per frame
     void Update() {
-        Vector3 test = Camera.main.transform.position;
-        if (test.x - transform.position.x > width) {
+        Vector3 cameraPosition = Camera.main.transform.position;
+        if (cameraPosition.x - transform.position.x > width) {
             transform.position += new Vector3(width * 2, 0, 0);
         }
         else if (transform.position.x - Camera.main.transform.position.x > width) {

@@ -205,41 +205,41 @@ public class MatchmakingManager : Photon.PunBehaviour {
 		SetupManager.SaveRating ();
 		players [0] = new DuelPlayer (PhotonNetwork.player.name, SetupManager.rating, float.Parse(((string)data ["mu"]), CultureInfo.InvariantCulture),float.Parse((string)data ["sigma"], CultureInfo.InvariantCulture), null);
 		
-		ExitGames.Client.Photon.Hashtable water = new ExitGames.Client.Photon.Hashtable ();
-		water.Add ("mu", float.Parse(((string)data ["mu"]), CultureInfo.InvariantCulture));
-		water.Add ("sigma", float.Parse (((string)data ["sigma"]), CultureInfo.InvariantCulture));
-		water.Add ("rating", (int)SetupManager.rating);
-		water.Add ("mastery", (int)SetupManager.mastery);
-		water.Add ("multiplier", 0f);
-		water.Add ("weaponLevel", (int)SetupManager.data.itemCategories[0].equippedItem.level);
+		ExitGames.Client.Photon.Hashtable properties = new ExitGames.Client.Photon.Hashtable ();
+		properties.Add ("mu", float.Parse(((string)data ["mu"]), CultureInfo.InvariantCulture));
+		properties.Add ("sigma", float.Parse (((string)data ["sigma"]), CultureInfo.InvariantCulture));
+		properties.Add ("rating", (int)SetupManager.rating);
+		properties.Add ("mastery", (int)SetupManager.mastery);
+		properties.Add ("multiplier", 0f);
+		properties.Add ("weaponLevel", (int)SetupManager.data.itemCategories[0].equippedItem.level);
 		for (int i = 0; i < 6; i++) {
-			var cat=SetupManager.data.itemCategories[i].equippedItem;
+			var equippedItem=SetupManager.data.itemCategories[i].equippedItem;
 			switch (i) {
 			case 0:
-				if (cat.wieldSlots.Count>0)
-					water.Add (cat.wieldSlots[0], cat.id);
+				if (equippedItem.wieldSlots.Count>0)
+					properties.Add (equippedItem.wieldSlots[0], equippedItem.id);
 				break;
 			case 1:
-				if (cat.wieldSlots.Count>0)
-					water.Add (cat.wieldSlots[0], cat.id);
+				if (equippedItem.wieldSlots.Count>0)
+					properties.Add (equippedItem.wieldSlots[0], equippedItem.id);
 				break;
 			case 2:
-				if (cat.wieldSlots.Count>0)
-					water.Add (cat.wieldSlots[0], cat.id);
+				if (equippedItem.wieldSlots.Count>0)
+					properties.Add (equippedItem.wieldSlots[0], equippedItem.id);
 				break;
 			case 3:
-				water.Add ("cape", (string)SetupManager.data.itemCategories[i].equippedItemId);
+				properties.Add ("cape", (string)SetupManager.data.itemCategories[i].equippedItemId);
 				break;
 			case 4:
-				water.Add ("skin", (string)SetupManager.data.itemCategories[i].equippedItemId);
+				properties.Add ("skin", (string)SetupManager.data.itemCategories[i].equippedItemId);
 				break;
 			case 5:
-				water.Add ("victoryPose", (string)SetupManager.data.itemCategories[i].equippedItemId);
+				properties.Add ("victoryPose", (string)SetupManager.data.itemCategories[i].equippedItemId);
 				break;
 			}
 		}
 
-		PhotonNetwork.player.SetCustomProperties (water, null, false);
+		PhotonNetwork.player.SetCustomProperties (properties, null, false);
 	}
     protected void OnPhotonJoinRoomFailed(object[] codeAndMsg)
     {

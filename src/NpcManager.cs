@@ -122,32 +122,32 @@ public class NpcManager : MonoBehaviour {
         float v = (int)variety;
         if (v > 3f)
             v = 3f;
-        int[] arr = new int[npcSlotCount];
-        int[] arr2 = new int[npcSlotCount];
-        int amt = (int)UnityEngine.Random.Range(5f + v, 7f + (int)(v * 1.5f));
-        amt -= 5;
+        int[] leftSlots = new int[npcSlotCount];
+        int[] rightSlots = new int[npcSlotCount];
+        int leftAmount = (int)UnityEngine.Random.Range(5f + v, 7f + (int)(v * 1.5f));
+        leftAmount -= 5;
         int lowerOrderAmt = 15;
-        string s = "";
+        string leftWave = "";
         for (int i = 0; i < 5; i++)
         {
             for (int j = 0; j < 4; j++)
             {
                 if (i == 0)
                 {
-                    arr[j * 5] = 1;
+                    leftSlots[j * 5] = 1;
                 }
                 else
                 {
-                    if (amt > 0 && UnityEngine.Random.Range(0, lowerOrderAmt - amt) == 0)
+                    if (leftAmount > 0 && UnityEngine.Random.Range(0, lowerOrderAmt - leftAmount) == 0)
                     {
                         lowerOrderAmt--;
-                        amt--;
-                        arr[j * 5 + i] = 1;
+                        leftAmount--;
+                        leftSlots[j * 5 + i] = 1;
                     }
                     else
                     {
                         lowerOrderAmt--;
-                        arr[j * 5 + i] = 0;
+                        leftSlots[j * 5 + i] = 0;
                     }
                 }
             }
@@ -155,7 +155,7 @@ public class NpcManager : MonoBehaviour {
         for (int i = 0; i < npcSlotCount; i++)
         {
             char c = '0';
-            if (arr[i] == 1)
+            if (leftSlots[i] == 1)
             {
                 v = (variety + .9f) * (variety + .9f) + 3f;
                 if (v > 70f)
@@ -173,33 +173,33 @@ public class NpcManager : MonoBehaviour {
                     }
                 }
             }
-            s = c + s;
+            leftWave = c + leftWave;
         }
         v = (int)variety;
-        int amt2 = (int)UnityEngine.Random.Range(5f + v, 7f + (int)(v * 1.5f));
-        amt2 -= 5;
+        int rightAmount = (int)UnityEngine.Random.Range(5f + v, 7f + (int)(v * 1.5f));
+        rightAmount -= 5;
         lowerOrderAmt = 15;
-        string s2 = "";
+        string rightWave = "";
         for (int i = npcSlotCount / 4 - 1; i >= 0; i--)
         {
             for (int j = 0; j < 4; j++)
             {
                 if (i == 0)
                 {
-                    arr2[j * 5] = 1;
+                    rightSlots[j * 5] = 1;
                 }
                 else
                 {
-                    if (amt2 > 0 && UnityEngine.Random.Range(0, lowerOrderAmt - amt2) == 0)
+                    if (rightAmount > 0 && UnityEngine.Random.Range(0, lowerOrderAmt - rightAmount) == 0)
                     {
                         lowerOrderAmt--;
-                        amt2--;
-                        arr2[j * 5 + i] = 1;
+                        rightAmount--;
+                        rightSlots[j * 5 + i] = 1;
                     }
                     else
                     {
                         lowerOrderAmt--;
-                        arr2[j * 5 + i] = 0;
+                        rightSlots[j * 5 + i] = 0;
                     }
                 }
             }
@@ -207,7 +207,7 @@ public class NpcManager : MonoBehaviour {
         for (int i = 0; i < npcSlotCount; i++)
         {
             char c = '0';
-            if (arr2[i] == 1)
+            if (rightSlots[i] == 1)
             {
                 v = (variety + .9f) * (variety + .9f) + 3f;
                 if (v > 70f)
@@ -225,9 +225,9 @@ public class NpcManager : MonoBehaviour {
                     }
                 }
             }
-            s2 = s2 + c;
+            rightWave = rightWave + c;
         }
-        return s + " | " + s2;
+        return leftWave + " | " + rightWave;
     }
 
     public void SpawnNewWave(string waveString)

@@ -37,11 +37,11 @@ public class ObserverCenter : MonoBehaviour
             try
             {
                 int delivered = notifications.Count;
-                foreach (Notification a in notifications.GetRange(0, delivered))
+                foreach (Notification notification in notifications.GetRange(0, delivered))
                 {
-                    if (a.Receiver != null)
+                    if (notification.Receiver != null)
                     {
-                        a.Receiver.SendMessage(a.MethodName, a.Data, SendMessageOptions.DontRequireReceiver);
+                        notification.Receiver.SendMessage(notification.MethodName, notification.Data, SendMessageOptions.DontRequireReceiver);
                     }
 
 
@@ -63,21 +63,21 @@ public class ObserverCenter : MonoBehaviour
         {
             if (observers.ContainsKey(key))
             {
-                var go = observers[key].Keys.GetEnumerator();
+                var receivers = observers[key].Keys.GetEnumerator();
 
-                while (go.MoveNext())
+                while (receivers.MoveNext())
                 {
-                    if (go.Current != null)
+                    if (receivers.Current != null)
                     {
                         try
                         {
-                            string methodName = observers[key][go.Current];
+                            string methodName = observers[key][receivers.Current];
 
-                            Notification a = new Notification();
-                            a.MethodName = methodName;
-                            a.Data = data;
-                            a.Receiver = go.Current;
-                            notifications.Add(a);
+                            Notification notification = new Notification();
+                            notification.MethodName = methodName;
+                            notification.Data = data;
+                            notification.Receiver = receivers.Current;
+                            notifications.Add(notification);
                         }
                         catch (System.Exception ex)
                         {
@@ -121,10 +121,10 @@ public class ObserverCenter : MonoBehaviour
 
     public void RemoveObserver(GameObject obj)
     {
-        var key = observers.Keys.GetEnumerator();
-        while (key.MoveNext())
+        var keys = observers.Keys.GetEnumerator();
+        while (keys.MoveNext())
         {
-            observers[key.Current].Remove(obj);
+            observers[keys.Current].Remove(obj);
         }
     }
 }

@@ -153,15 +153,15 @@ public class ShopManager : MonoBehaviour, IStoreListener
 
                 newBtn.jadeAmountText.text = iap.jadeAmount.ToString();
 
-                string currencySymbol = storeController.products.all[i].metadata.isoCurrencyCode;
+                string currencyCode = storeController.products.all[i].metadata.isoCurrencyCode;
 
                 try
                 {
-                    newBtn.priceText.text = CurrencyTools.FormatCurrency(storeController.products.all[i].metadata.localizedPrice, currencySymbol);
+                    newBtn.priceText.text = CurrencyTools.FormatCurrency(storeController.products.all[i].metadata.localizedPrice, currencyCode);
                 }
                 catch
                 {
-                    newBtn.priceText.text = storeController.products.all[i].metadata.localizedPrice + " " + currencySymbol;
+                    newBtn.priceText.text = storeController.products.all[i].metadata.localizedPrice + " " + currencyCode;
                 }
 
                 newBtn.gameObject.SetActive(true);
@@ -226,12 +226,11 @@ public static class CurrencyTools
 
     public static string Ordinal(int number)
     {
-        string digit;
         int rem = number % 10;
-        digit = Math.Floor((decimal)number % 100 / 10) == 1 ? "th" :
+        string suffix = Math.Floor((decimal)number % 100 / 10) == 1 ? "th" :
         rem == 1 ? "st" :
         rem == 2 ? "nd" :
         rem == 3 ? "rd" : "th";
-        return string.Format("{0}{1}", number, digit);
+        return string.Format("{0}{1}", number, suffix);
     }
 }
