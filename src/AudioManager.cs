@@ -22,7 +22,7 @@ public class AudioManager : MonoBehaviour {
     {
         GameObject imoObj = new GameObject("AdsBridge");
         imoObj.AddComponent<ImoAds>();
-        GameObject obj = Instantiate(imoObj) as GameObject;
+        GameObject obj = Instantiate(imoObj);
         obj.name = "AdsBridge";
         ImoAds.getInstance().InitPlugin();
 
@@ -112,7 +112,6 @@ public class AudioManager : MonoBehaviour {
     {
         if (soundOn)
         {
-            int currentItemLevel = (int)SetupManager.items[SetupManager.data.itemCategories[0].equippedItemId].level;
             swingSource.clip = swingClips[Random.Range(0, swingClips.Length)];
             swingSource.Play();
         }

@@ -186,14 +186,12 @@ public class DuelManager : MonoBehaviour {
     [PunRPC]
     public void CountdownStart(PhotonMessageInfo info) {
         onStateChange(State.Countdown);
-        double getSyncedTime = info.timestamp;
-        countDownStartTime = getSyncedTime;
+        countDownStartTime = info.timestamp;
     }
     [PunRPC]
     public void GameOver(PhotonMessageInfo info) {
         onStateChange(State.GameOver);
-        double gameOverSyncedTime = info.timestamp;
-        gameOverTime = gameOverSyncedTime;
+        gameOverTime = info.timestamp;
     }
 
     [PunRPC]
@@ -206,9 +204,9 @@ public class DuelManager : MonoBehaviour {
 
     void OnEnemyKilledReceived(EnemyKillInfo enemyKillInfo) {
         int bonus = SetupManager.items[(string)SetupManager.data.itemCategories[0].equippedItemId].GetStat(1);
-        int addition = (int)enemyKillInfo.soul * bonus;
+        int addition = enemyKillInfo.soul * bonus;
 
-        float percentageIncreaseValue = (float)NpcManager.instance.numberOfWaves / 200f;
+        float percentageIncreaseValue = NpcManager.instance.numberOfWaves / 200f;
         if (percentageIncreaseValue > 0.5f) {
             percentageIncreaseValue = 0.5f;
         }

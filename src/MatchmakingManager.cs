@@ -126,8 +126,7 @@ public class MatchmakingManager : Photon.PunBehaviour {
 		#endregion
 		#region room configuration
 		Analytics.CustomEvent ("MatchedWithOpponent");
-		RoomOptions roomOptions;
-		roomOptions= new RoomOptions(){ isVisible=false, maxPlayers=2};
+		RoomOptions roomOptions= new RoomOptions(){ isVisible=false, maxPlayers=2};
 		roomOptions.EmptyRoomTtl = 0;
 		ExitGames.Client.Photon.Hashtable prop = new ExitGames.Client.Photon.Hashtable ();
 		prop.Add("isTeam1", isTeam1);

@@ -37,7 +37,7 @@ public class MultiplayerInfoPopup : PopUp {
                         SetupManager.tempHighScore = 0;
                     }
                     MatchmakingManager.instance.SearchForGames();
-                    Open2();
+                    base.Open();
                 }
             });
         }
@@ -55,11 +55,6 @@ public class MultiplayerInfoPopup : PopUp {
             MatchmakingManager.instance.SearchForGames();
             base.Open();
         }
-    }
-
-    private void Open2()
-    {
-        base.Open();
     }
 
     public override void Close()

@@ -56,7 +56,7 @@ public class Npc : MonoBehaviour
         this.manager = manager;
         this.side = side;
         this.speed = speed;
-        anim.skeleton.flipX = side == 1 ? true : false;
+        anim.skeleton.flipX = side == 1;
     }
 
     private void Start()
@@ -315,7 +315,7 @@ public class Npc : MonoBehaviour
         Invoke("Hit", .5f);
         anim.state.SetAnimation(0, "Blink", false).trackEnd = int.MaxValue;
         transform.position = CharacterController.player.transform.position - new Vector3(side / 1.5f , 0, 0);
-        anim.skeleton.flipX = side ==-1 ? true : false;
+        anim.skeleton.flipX = side == -1;
         state = States.Triggered;
         for (int i = 0; i < blinkParticles.Length; i++)
         {

@@ -122,7 +122,7 @@ public class SetupManager : MonoBehaviour
         {
             if (baseStats != null)
             {
-                return baseStats[statId] + (level - 1) * (int)statUpgradeAmounts[statId];
+                return baseStats[statId] + (level - 1) * statUpgradeAmounts[statId];
             }
             else
             {
@@ -695,7 +695,7 @@ public class SetupManager : MonoBehaviour
         isBloodRed = PlayerPrefs.GetInt("bloodRed", 1) == 1;
         isRangeMarkersOn = PlayerPrefs.GetInt("rangeMarkers", 1) == 1;
 
-        mastery = (ObscuredInt)ObscuredPrefs.GetInt("mastery", 0);
+        mastery = ObscuredPrefs.GetInt("mastery", 0);
 
         backgroundId = UnityEngine.Random.Range(0, 3);
 

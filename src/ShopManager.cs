@@ -134,7 +134,7 @@ public class ShopManager : MonoBehaviour, IStoreListener
             {
                 SetupManager.Iaps iap = SetupManager.iapsById[storeController.products.all[i].definition.id];
 
-                var newBtn = Instantiate(prefab) as ShopBuyButton;
+                var newBtn = Instantiate(prefab);
 
                 newBtn.manager = this;
                 newBtn.id = iap.id;

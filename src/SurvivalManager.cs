@@ -165,7 +165,7 @@ public class SurvivalManager : MonoBehaviour
         // Example: 5 souls with weapon stat 2 gives 5 × 3 = 15. The soul stone doubles that to 30.
         // At wave 60 the bonus is 0.3, so (int)(30 × 1.3) = 39. From wave 100 on, the bonus stays
         // at 0.5.
-        int bonusSoulMul = 1+(int)SetupManager.items[SetupManager.data.itemCategories[0].equippedItemId].GetStat(1);
+        int bonusSoulMul = 1+SetupManager.items[SetupManager.data.itemCategories[0].equippedItemId].GetStat(1);
 
         int soulGained = enemyKillInfo.soul * bonusSoulMul;
 
@@ -188,7 +188,7 @@ public class SurvivalManager : MonoBehaviour
         else
             score = score + (int)(enemyKillInfo.score * 8);
 
-        enemyKilled = ++enemyKilled;
+        enemyKilled++;
     }
 
     /// <summary>
