@@ -54,7 +54,7 @@ public class ItemsPanel : MonoBehaviour
     {
         SetupManager.ItemCategory itemCategory = SetupManager.data.itemCategories[category];
         string price = string.Empty;
-        if (item.purchaseState == 0)
+        if (item.purchaseState == SetupManager.Item.PurchaseState.None)
         {
             price = category == 0 ? SetupManager.GetLinearWeaponTierSoulPrice(item.tier) + " " + Translator.TranslateText("souls")
                 : item.coinPrice + " " + Translator.TranslateText("souls") + " / " + item.jadePrice + " " + Translator.TranslateText("jades");
@@ -63,7 +63,7 @@ public class ItemsPanel : MonoBehaviour
         {
             price = Translator.TranslateText("upgrade") + " " + SetupManager.GetLinearWeaponUpgradeSoulPrice(item.tier, item.level) + " " + Translator.TranslateText("souls");
         }
-        string state = item.purchaseState == 0 ? "notOwned" : item == itemCategory.equippedItem ? "equipped" : "owned";
+        string state = item.purchaseState == SetupManager.Item.PurchaseState.None ? "notOwned" : item == itemCategory.equippedItem ? "equipped" : "owned";
         itemText.text = string.Format("{0}\n{1} {2}/{3}\n{4}\n{5}", Translator.TranslateText(item.id + "Name"), Translator.TranslateText("level"),
             (int)item.level, item.maxLevel, price, Translator.TranslateText(state));
 

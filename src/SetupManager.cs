@@ -348,7 +348,7 @@ public class SetupManager : MonoBehaviour
         {
             for (int i = 0; i < items.Count; i++)
             {
-                if (items[i].purchaseState == 0)
+                if (items[i].purchaseState == Item.PurchaseState.None)
                 {
                     return false;
                 }
@@ -362,7 +362,7 @@ public class SetupManager : MonoBehaviour
 
             for (int i = 0; i < tier[t].Count; i++)
             {
-                if (tier[t][i].purchaseState == 0)
+                if (tier[t][i].purchaseState == Item.PurchaseState.None)
                 {
                     return false;
                 }
