@@ -56,8 +56,8 @@ public class SurvivalTests
     {
         Match(TutorialsDone + ",\"mastery\":3,\"achievement0-0completed\":0");
         Kill(WaitForMarked());
-        int souls = (int)SurvivalManager.instance.soulsGained;
         for (int i = 0; i < 300 && CharacterController.player.state != CharacterController.States.Dead; i++) Play.Then("wait 0.1");
+        int souls = (int)SurvivalManager.instance.soulsGained;
 
         Assert.False(InputManager.instance.gameObject.activeSelf && CharacterController.player.state != CharacterController.States.Dead);
         Assert.Equal(souls, PlayerPrefs.GetInt("souls"));
