@@ -17,7 +17,7 @@ public class LayerObject : MonoBehaviour {
         if (cameraPosition.x - transform.position.x > width) {
             transform.position += new Vector3(width * 2, 0, 0);
         }
-        else if (transform.position.x - Camera.main.transform.position.x > width) {
+        else if (transform.position.x - cameraPosition.x > width) {
             transform.position -= new Vector3(width * 2, 0, 0);
         }
     }
