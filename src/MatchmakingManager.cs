@@ -162,16 +162,11 @@ public class MatchmakingManager : Photon.PunBehaviour {
 
 	public void SearchForGames(){
 		if (PhotonNetwork.insideLobby) {
-			if (client.ConnectionsCount == 0) {
-				ChangeStatus(status.ConnectingMatchmakingServer);
-				priority=0;
-				Connect();
-			} else {
+			if (client.ConnectionsCount > 0)
 				server.Disconnect("bye");
-				ChangeStatus(status.ConnectingMatchmakingServer);
-				priority=0;
-				Connect();
-			}
+			ChangeStatus(status.ConnectingMatchmakingServer);
+			priority=0;
+			Connect();
 		}else if (PhotonNetwork.connected) {
 			ChangeStatus (status.ConnectingPhotonLobby);
 			PhotonNetwork.JoinLobby (TypedLobby.Default);
